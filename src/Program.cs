@@ -75,6 +75,64 @@ namespace TELTATRO.CatapultD2HImportKit {
 		}
 	}
 	
+	public class AccessAttribute
+	{
+		private int mID;
+		private string mName;
+		private string mValue;
+		private int mStyle;
+		private int mScript;
+		private int mNumber;
+		public int ID {
+			get {
+				return mID;
+			}
+			set {
+				mID = value;
+			}
+		}
+		public string Name {
+			get {
+				return mName;
+			}
+			set {
+				mName = value;
+			}
+		}
+		public string Value {
+			get {
+				return mValue;
+			}
+			set {
+				mValue = value;
+			}
+		}
+		public int Style {
+			get {
+				return mStyle;
+			}
+			set {
+				mStyle = value;
+			}
+		}
+		public int Script {
+			get {
+				return mScript;
+			}
+			set {
+				mScript = value;
+			}
+		}
+		public int Number {
+			get {
+				return mNumber;
+			}
+			set {
+				mNumber = value;
+			}
+		}
+	}
+	
 	public class AccessExtender
 	{
 		private int mID;
@@ -374,6 +432,68 @@ namespace TELTATRO.CatapultD2HImportKit {
 		}
 	}
 
+	public class AccessGroup
+	{
+		private int mID;
+		private string mName;
+		public int ID {
+			get {
+				return mID;
+			}
+			set {
+				mID = value;
+			}
+		}
+		public string Name {
+			get {
+				return mName;
+			}
+			set {
+				mName = value;
+			}
+		}
+	}
+	
+	public class AccessIndex
+	{
+		private int mID;
+		private int mTopicID;
+		private int mKeywordID;
+		private int mType;
+		public int ID {
+			get {
+				return mID;
+			}
+			set {
+				mID = value;
+			}
+		}
+		public int TopicID {
+			get {
+				return mTopicID;
+			}
+			set {
+				mTopicID = value;
+			}
+		}
+		public int KeywordID {
+			get {
+				return mKeywordID;
+			}
+			set {
+				mKeywordID = value;
+			}
+		}
+		public int Type {
+			get {
+				return mType;
+			}
+			set {
+				mType = value;
+			}
+		}
+	}
+	
 	public class AccessKeyword
 	{
 		private int mID;
@@ -549,6 +669,86 @@ namespace TELTATRO.CatapultD2HImportKit {
 			}
 			set {
 				mOriginalTag = value;
+			}
+		}
+	}
+	
+	public class AccessProperty
+	{
+		private int mID;
+		private string mName;
+		private string mValue;
+		public int ID {
+			get {
+				return mID;
+			}
+			set {
+				mID = value;
+			}
+		}
+		public string Name {
+			get {
+				return mName;
+			}
+			set {
+				mName = value;
+			}
+		}
+		public string Value {
+			get {
+				return mValue;
+			}
+			set {
+				mValue = value;
+			}
+		}
+	}
+	
+	public class AccessTargetType
+	{
+		private int mID;
+		private string mName;
+		private int mType;
+		private string mDir;
+		private bool mDirty;
+		public int ID {
+			get {
+				return mID;
+			}
+			set {
+				mID = value;
+			}
+		}
+		public string Name {
+			get {
+				return mName;
+			}
+			set {
+				mName = value;
+			}
+		}
+		public int Type {
+			get {
+				return mType;
+			}
+			set {
+				mType = value;
+			}
+		}
+		public string Dir {
+			get {
+				return mDir;
+			}
+			set {
+				mDir = value;
+			}
+		}
+		public bool Dirty {
+			get {
+				return mDirty;
+			}
+			set {
+				mDirty = value;
 			}
 		}
 	}

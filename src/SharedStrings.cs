@@ -12,6 +12,13 @@ namespace TELTATRO.CatapultD2HImportKit {
       }
     }
 
+    public static string DialogCancel {
+      get {
+        // "Cancel" is the fallback text for entry 9.
+        return (S.Get(9, "Cancel"));
+      }
+    }
+
     // end string constants
   }
 }
