@@ -1148,7 +1148,7 @@ namespace TELTATRO.CatapultD2HImportKit
                 }
             }
 
-            ExecContext.LogStandard(S.Get(56, "Creating: Alias.flsnp"));
+            ExecContext.LogStandard(S.Get(56, "Creating: Alias.flali"));
 
             // Write alias map out
             IUrl aliasPath = mProject.AliasFileFolder.AddFile("Alias.flali");
