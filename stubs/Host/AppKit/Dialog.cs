@@ -214,7 +214,6 @@ namespace TELTATRO.AppKit
 				{
 					Visible = true;
 					BringToFront();
-					Application.DoEvents();
 				}
 				OnDialogVisible(EventArgs.Empty);
 				OnDialogActivated(EventArgs.Empty);
