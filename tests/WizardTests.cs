@@ -237,5 +237,47 @@ namespace D2HImport.Tests
 				Assert.Equal("7/8 0/0", bars.Last());
 			}
 		}
+	
+		[Fact]
+		public void CancelClosesTheWizardAndACancelledImportCleansUp()
+		{
+			using (ProjectBuilder project = new ProjectBuilder())
+			using (WizardDriver driver = new WizardDriver())
+			{
+				Assert.Equal(DialogResult.Cancel, driver.Run(() => driver.Press("mCancel")));
+				Assert.Null(driver.Wizard.Importer);
+
+				project.Row("files", "id", 1, "name", "Chapter.xml", "type", 10, "singletopic", false)
+					.File("Chapter.xml", "<html><body><h1>One</h1><p>A&nbsp;b</p><h1>Two</h1></body></html>");
+				string temp = Path.Combine(project.Source, "Flare_Temp"), log = null;
+				bool tempWritten = false;
+				driver.Pick(project.DatabasePath);
+				driver.OnProgress(progress => Output(progress).TextChanged += (sender, e) =>
+				{
+					Button cancel = Get<Button>(progress, "mCancel");
+					if (Output(progress).Text.TrimEnd().EndsWith("Converting and importing documents..."))
+						cancel.PerformClick();
+					if (Output(progress).Text.Contains("Aborted."))
+					{
+						log = Output(progress).Text;
+						tempWritten = Directory.Exists(temp);
+						progress.BeginInvoke(new Action(cancel.PerformClick));
+					}
+				});
+				DialogResult result = driver.Run(() =>
+				{
+					ToCssPage(driver, project);
+					driver.Press("mFinish");
+				});
+
+				Assert.Equal(DialogResult.Cancel, result);
+				Assert.Contains("Aborted.", log);
+				Assert.Empty(driver.Messages);
+				Assert.True(tempWritten);
+				Assert.False(Directory.Exists(temp));
+				Assert.False(Directory.Exists(Path.Combine(project.Output, "Guide")));
+				Assert.Empty(driver.Editor.Opened);
+			}
+		}
 	}
 }
