@@ -416,9 +416,8 @@ namespace TELTATRO.CatapultD2HImportKit
 					HtmlElementNode nextNode = null;
 					HtmlElementNode grandChildNode = null;
 					List<HtmlElementNode> listOfContentNodes = new List<HtmlElementNode>();
-					// i is never negative, so this check always passes. Elements[i + 1] throws
-					// when the widget div is the last element.
-					if (i + 1 > 0)
+					// A widget div that is the last element has no next element.
+					if (i + 1 < topicDocument.Elements.Count)
 					{
 						nextNode = topicDocument.Elements[i + 1];
 					}
@@ -1612,7 +1611,7 @@ namespace TELTATRO.CatapultD2HImportKit
 			{
 				HtmlTextNode br = new HtmlTextNode();
 				br.InnerText = e.InnerText;
-				newNode.ParentNode.AddChild(br);
+				newNode.ParentNode.InsertChild(newNode.ParentNode.GetChildPosition(newNode) + 1, br);
 			}
 		}
 
@@ -1910,8 +1909,7 @@ namespace TELTATRO.CatapultD2HImportKit
 						int endMarker = endTempNode.ParentNode.GetChildPosition(endTempNode);
 						// Moves the siblings that lie between the two markers into the innermost
 						// annotation. This assumes both markers share a parent. Removing a child
-						// shifts the later children left while i still advances, so not every
-						// sibling in the range is moved.
+						// shifts the later children left, so i and endMarker step back with it.
 						for (int i = startMarker + 1; i < endMarker; i++)
 						{
 							if (endTempNode.ParentNode.ChildNodeCollection[i] is HtmlTextNode ||
@@ -1919,6 +1917,7 @@ namespace TELTATRO.CatapultD2HImportKit
 							{
 								previousTempNode.AddChild(endTempNode.ParentNode.ChildNodeCollection[i]);
 								endTempNode.ParentNode.RemoveChild(endTempNode.ParentNode.ChildNodeCollection[i]);
+								i--; endMarker--;
 							}
 						}
 						endTempNode.ParentNode.RemoveChild(endTempNode);

@@ -71,23 +71,25 @@ namespace TELTATRO.XmlKit
 			return document.CreateElement(name);
 		}
 
-		/// <summary>A copy whose elements of the default namespace are in no namespace; prefixed ones keep theirs.</summary>
+		/// <summary>
+		/// A copy whose unprefixed elements are in no namespace (a default namespace declared on the
+		/// root or on an element inside, as split topics carry); prefixed ones keep theirs.
+		/// </summary>
 		public static XmlDocument RemoveNamespace(XmlDocument document)
 		{
 			XmlDocument result = new XmlDocument();
 			result.PreserveWhitespace = true;
-			string defaultNamespace = document.DocumentElement.NamespaceURI;
 			foreach (XmlNode node in document.ChildNodes)
-				result.AppendChild(CopyWithout(result, node, defaultNamespace));
+				result.AppendChild(CopyWithout(result, node));
 			return result;
 		}
 
-		static XmlNode CopyWithout(XmlDocument target, XmlNode node, string defaultNamespace)
+		static XmlNode CopyWithout(XmlDocument target, XmlNode node)
 		{
 			XmlElement element = node as XmlElement;
 			if (element == null)
 				return target.ImportNode(node, true);
-			string namespaceUri = element.NamespaceURI == defaultNamespace && element.Prefix.Length == 0 ? "" : element.NamespaceURI;
+			string namespaceUri = element.Prefix.Length == 0 ? "" : element.NamespaceURI;
 			XmlElement copy = target.CreateElement(element.Prefix, element.LocalName, namespaceUri);
 			foreach (XmlAttribute attribute in element.Attributes)
 			{
@@ -95,7 +97,9 @@ namespace TELTATRO.XmlKit
 					copy.Attributes.Append((XmlAttribute)target.ImportNode(attribute, true));
 			}
 			foreach (XmlNode child in element.ChildNodes)
-				copy.AppendChild(CopyWithout(target, child, defaultNamespace));
+				copy.AppendChild(CopyWithout(target, child));
+			if (!element.HasChildNodes)
+				copy.IsEmpty = element.IsEmpty;
 			return copy;
 		}
 
