@@ -279,5 +279,48 @@ namespace D2HImport.Tests
 				Assert.Empty(driver.Editor.Opened);
 			}
 		}
+	
+		[Fact]
+		public void SaveLogWritesTheLogOfAnImportWithWarningsToTheReportsFolder()
+		{
+			using (ProjectBuilder project = new ProjectBuilder())
+			using (WizardDriver driver = new WizardDriver())
+			{
+				project.Row("files", "id", 1, "name", "Intro.xml", "type", 10, "singletopic", true, "topic", 1)
+					.Row("topics", "id", 1, "title", "Introduction", "file", 1, "url", "Intro.htm")
+					.File("Intro.xml", "<html><body><h1>Intro</h1><p><img src=\"images/missing.png\" /></p></body></html>");
+				bool saveLogEnabled = false;
+				driver.Pick(project.DatabasePath);
+				driver.OnProgress(progress => driver.OnMessage = text =>
+				{
+					Button saveLog = Get<Button>(progress, "mSaveLog");
+					if (text.Contains("some warnings were issued"))
+						progress.BeginInvoke(new Action(() =>
+						{
+							saveLogEnabled = saveLog.Enabled;
+							saveLog.PerformClick();
+							Assert.False(saveLog.Enabled);
+							Get<Button>(progress, "mCancel").PerformClick();
+						}));
+				});
+				DialogResult result = driver.Run(() =>
+				{
+					ToCssPage(driver, project);
+					driver.Press("mFinish");
+				});
+
+				Assert.True(saveLogEnabled);
+				string report = Directory.GetFiles(Path.Combine(project.Output, "Guide", "Project", "Reports")).Single();
+				Assert.StartsWith("Project.d2h - ", Path.GetFileName(report));
+				Assert.EndsWith("." + LogFile.Extension, report);
+				Assert.Contains("The new import log file \"" + Path.GetFileName(report) + "\" was saved", driver.Messages[1]);
+				string text = File.ReadAllText(report);
+				Assert.StartsWith("Import " + project.DatabasePath, text);
+				Assert.Contains("Converting and importing documents...", text);
+				Assert.Contains("Unable to locate resource", text);
+				Assert.Equal(DialogResult.OK, result);
+				Assert.Single(driver.Editor.Opened);
+			}
+		}
 	}
 }
