@@ -15,18 +15,23 @@ namespace TELTATRO.AppKit
 	{
 		public QuickHelpFlatButton()
 		{
-			FlatStyle = FlatStyle.Flat;
-			FlatAppearance.BorderSize = 0;
-			BackColor = Color.RoyalBlue;
-			ForeColor = Color.White;
-			Font = new Font(SystemFonts.DefaultFont, FontStyle.Bold);
-			Text = "?";
 			Size = new Size(18, 18);
 			TabStop = false;
+			Cursor = Cursors.Hand;
 		}
 
 		public string HelpText { get; set; }
 		public string HelpSystemCSHID { get; set; }
+
+		/// <summary>A blue disc with a white "?".</summary>
+		protected override void OnPaint(PaintEventArgs e)
+		{
+			e.Graphics.Clear(Parent != null ? Parent.BackColor : SystemColors.Control);
+			e.Graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
+			e.Graphics.FillEllipse(Brushes.RoyalBlue, 0, 0, Width - 1, Height - 1);
+			using (Font font = new Font(Font, FontStyle.Bold))
+				TextRenderer.DrawText(e.Graphics, "?", font, ClientRectangle, Color.White, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
+		}
 
 		protected override void OnClick(EventArgs e)
 		{
