@@ -23,10 +23,10 @@ namespace TELTATRO.CssKit
 			mOwnsTokens = ownsTokens;
 		}
 
-		/// <summary>Reads and tokenises the file; links resolve against the file's folder.</summary>
+		/// <summary>Reads and tokenises the file (a missing file has no links); links resolve against its folder.</summary>
 		public static CssLinkManager Create(IUrl url)
 		{
-			CssTokenCollection tokens = CssTokenCollection.Create(url, new NameTable());
+			CssTokenCollection tokens = url.DoesFileExist() ? CssTokenCollection.Create(url, new NameTable()) : new CssTokenCollection("", null, url);
 			tokens.Parse();
 			return new CssLinkManager(tokens, true);
 		}

@@ -70,12 +70,15 @@ namespace TELTATRO.CssKit
 			mNameTable = nameTable;
 		}
 
+		internal CssTokenCollection(string text, XmlNameTable nameTable, IUrl url) : this(text, nameTable)
+		{
+			Url = url;
+		}
+
 		/// <summary>Reads the file; the encoding comes from its byte order mark, else UTF-8.</summary>
 		public static CssTokenCollection Create(IUrl url, XmlNameTable nameTable)
 		{
-			CssTokenCollection tokens = new CssTokenCollection(File.ReadAllText(url.ToFileSystemPath()), nameTable);
-			tokens.Url = url;
-			return tokens;
+			return new CssTokenCollection(File.ReadAllText(url.ToFileSystemPath()), nameTable, url);
 		}
 
 		/// <summary>The file the tokens were read from, or null.</summary>
