@@ -2014,9 +2014,10 @@ namespace TELTATRO.CatapultD2HImportKit
             // Add all top items
             Queue<AccessTOCTopic> todoList = new Queue<AccessTOCTopic>(targetTOC.FindAll(x => x.Parent == 0));
 
-            // Orders the top level by following the Previous links. An item whose predecessor
-            // never appears is requeued forever.
-            while (todoList.Count > 0)
+            // Orders the top level by following the Previous links. Items whose predecessor
+            // never appears are left once a whole round finds no match, and go at the end.
+            int unmatched = 0;
+            while (todoList.Count > unmatched)
             {
                 AccessTOCTopic checkTOC = todoList.Dequeue();
 
@@ -2026,12 +2027,16 @@ namespace TELTATRO.CatapultD2HImportKit
                     TOCList.Add(checkTOC);
                     targetTOC.Remove(checkTOC);
                     currentTOC = checkTOC;
+                    unmatched = 0;
                 }
                 else
                 {
                     todoList.Enqueue(checkTOC);
+                    unmatched++;
                 }
             }
+            TOCList.AddRange(todoList);
+            targetTOC.RemoveAll(x => todoList.Contains(x));
 
             foreach (AccessTOCTopic tempTOC in TOCList)
             {
@@ -2122,7 +2127,10 @@ namespace TELTATRO.CatapultD2HImportKit
                     // Tell the current topic that it has been processed
                     currentTOCTopic.Processed = true;
 
-                    while (todoList.Count > 0)
+                    // A predecessor under another parent never comes, so a whole round without
+                    // a match ends the loop and the rest count as missing.
+                    int unmatched = 0;
+                    while (todoList.Count > unmatched)
                     {
                         AccessTOCTopic currentTopic = todoList.Dequeue();
 
@@ -2132,6 +2140,7 @@ namespace TELTATRO.CatapultD2HImportKit
                             currentTOCTopic.Subtopics.Add(currentTopic);
                             targetTOC.Remove(currentTopic);
                             initialTOC = currentTopic;
+                            unmatched = 0;
 
                             PopulateSubtopics(initialTOC, targetTOC);
                         }
@@ -2144,14 +2153,18 @@ namespace TELTATRO.CatapultD2HImportKit
                             if (expectedParent != null && foundParent == null)
                             {
                                 todoList.Enqueue(currentTopic);
+                                unmatched++;
                             }                 // Missing topic, move to end of the line for reprocessing
                             else
                             {
                                 targetTOC.Remove(currentTopic);
                                 missingTopics.Add(currentTopic);
+                                unmatched = 0;
                             }
                         }
                     }
+                    targetTOC.RemoveAll(x => todoList.Contains(x));
+                    missingTopics.AddRange(todoList);
 
                     // Assign nodes to a home if they didn't have one
                     for (int i = 0; i < missingTopics.Count; i++)

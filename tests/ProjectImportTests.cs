@@ -40,7 +40,11 @@ namespace D2HImport.Tests
 				.Row("toc", "id", 4, "topic", 14, "parent", 2, "previous", 3)
 				.Row("toc", "id", 2, "topic", 12, "parent", 0, "previous", 1)
 				.Row("toc", "id", 3, "topic", 13, "parent", 2, "previous", 0)
-				.Row("toc", "id", 1, "topic", 11, "parent", 0, "previous", 0);
+				.Row("toc", "id", 1, "topic", 11, "parent", 0, "previous", 0)
+				// Rows whose predecessor is missing or lies elsewhere go to the end of their level.
+				.Row("toc", "id", 5, "topic", 13, "parent", 0, "previous", 9)
+				.Row("toc", "id", 6, "topic", 14, "parent", 1, "previous", 0)
+				.Row("toc", "id", 7, "topic", 13, "parent", 1, "previous", 3);
 		}
 
 		static XmlDocument Load(string path)
@@ -90,7 +94,8 @@ namespace D2HImport.Tests
 				Assert.Equal("#define Intro 1000\r\n#define Setup 1001\r\n#define Intro_1 1002\r\n", File.ReadAllText(Path.Combine(data, "Advanced", "HeaderFile.h")));
 
 				XmlDocument toc = Load(Path.Combine(data, "TOCs", "Web.fltoc"));
-				Assert.Equal(new[] { "Intro", "Setup" }, Values(toc, "/*/TocEntry/@Title"));
+				Assert.Equal(new[] { "Intro", "Setup", "Install" }, Values(toc, "/*/TocEntry/@Title"));
+				Assert.Equal(new[] { "Configure", "Install" }, Values(toc, "/*/TocEntry[@Title='Intro']/TocEntry/@Title"));
 				Assert.Equal(new[] { "/Content/Install.htm", "/Content/Configure.htm" }, Values(toc, "/*/TocEntry[@Title='Setup']/TocEntry/@Link"));
 				Assert.True(File.Exists(Path.Combine(data, "TOCs", "Print.fltoc")));
 				Assert.True(File.Exists(Path.Combine(folder, "Content", "Configure.htm")));
