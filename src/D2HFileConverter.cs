@@ -459,9 +459,9 @@ namespace TELTATRO.CatapultD2HImportKit
 						if (node != null && node.Value.StartsWith("#_"))
 						{
 							string autoLink = node.Value.Remove(0, 2);
-							// Autolinks are matched on "_d2h__<anchor>_<fileID>", so the same
-							// anchor name in another file is not picked up.
-							AccessLink link = mLinks.Find(x => { if (String.IsNullOrWhiteSpace(x.Autolink)) { return false; } return x.Autolink.Contains("_d2h__" + autoLink + "_" + file.ID.ToString()); });
+							// Autolinks are matched on their end "_d2h__<anchor>_<fileID>", so the
+							// same anchor name in another file, such as ID 12 for ID 1, is not picked up.
+							AccessLink link = mLinks.Find(x => { if (String.IsNullOrWhiteSpace(x.Autolink)) { return false; } return x.Autolink.EndsWith("_d2h__" + autoLink + "_" + file.ID.ToString()); });
 							if (link != null)
 							{
 								AccessTopic topic = mTopics.Find(x => x.ID == link.Goto);
@@ -602,7 +602,7 @@ namespace TELTATRO.CatapultD2HImportKit
 		private static string GetAttributeKey(HtmlElementNode e, string splitString)
 		{
 			string key = "";
-			if (e.AttributeCollection.Count > 0)
+			if (e.AttributeCollection.Exists(x => x.Key == "d2hml"))
 			{
 				for (int i = 0; i < e.AttributeCollection.Count; i++)
 				{
@@ -627,7 +627,7 @@ namespace TELTATRO.CatapultD2HImportKit
 			}
 			else
 			{
-				// Without attributes the key is taken from the inner text. For "Text|keyword=Foo"
+				// Without a d2hml attribute the key is taken from the inner text. For "Text|keyword=Foo"
 				// the text splits into two parts and the key becomes "Foo".
 				key = e.InnerText.Replace('\u00A0', ' ');
 				if (e.InnerText.Contains("|" + splitString))
@@ -1629,9 +1629,10 @@ namespace TELTATRO.CatapultD2HImportKit
 			{
 				foreach (HtmlNode child in element.ChildNodeCollection)
 				{
-					element = child as HtmlElementNode;
-					if (element != null && element.TagName == "embed")
+					HtmlElementNode embed = child as HtmlElementNode;
+					if (embed != null && embed.TagName == "embed")
 					{
+						element = embed;
 						src = element.GetAttributeValueNoCase("src");
 						break;
 					}
@@ -1832,9 +1833,8 @@ namespace TELTATRO.CatapultD2HImportKit
 							if (!String.IsNullOrEmpty(author))
 							{
 								tempNode.SetAttributeValueNoCase("MadCap:creator", author);
-								// Substring(0, 2) throws when the author name is a single
-								// character.
-								tempNode.SetAttributeValueNoCase("MadCap:initials", author.Substring(0, 2).ToUpper());
+								// The first two characters, or the whole name when it is shorter.
+								tempNode.SetAttributeValueNoCase("MadCap:initials", author.Substring(0, Math.Min(2, author.Length)).ToUpper());
 							}
 
 							tempNode.SetAttributeValueNoCase("MadCap:comment", dateMatch.Groups[1].ToString());
@@ -2030,23 +2030,32 @@ namespace TELTATRO.CatapultD2HImportKit
 											 childNode1.Name.EqualsIgnoreCase("h3") || childNode1.Name.EqualsIgnoreCase("h4") ||
 											 childNode1.Name.EqualsIgnoreCase("h5"))
 									{
-										if (childNode != null && childNode2 != null && childNode2.ChildNodes.Count == 0)
+										// After leading data the heading joins the current topic, as
+										// it does outside a list.
+										if (isData)
 										{
-											childNode.RemoveChild(childNode2);
+											isData = false;
 										}
-										if (childNode != null && childNode.ChildNodes.Count == 0)
+										else
 										{
-											childBody.RemoveChild(childNode);
+											if (childNode != null && childNode2 != null && childNode2.ChildNodes.Count == 0)
+											{
+												childNode.RemoveChild(childNode2);
+											}
+											if (childNode != null && childNode.ChildNodes.Count == 0)
+											{
+												childBody.RemoveChild(childNode);
+											}
+											SaveNewTopicFile(file, newFileList, splitTopicFile, name);
+											splitTopicFile = new CatapultTopicFile(mProject);
+											splitTopicBody = XmlDocumentWrapper.CreateEmptyMadCapXhtmlTopic(true);
+											splitTopicFile.Document = splitTopicBody;
+
+											childBody = splitTopicFile.AcquireBody();
+
+											childNode = childBody.AddChild(nextNode.Name);
+											childNode2 = childNode.AddChild("li");
 										}
-										SaveNewTopicFile(file, newFileList, splitTopicFile, name);
-										splitTopicFile = new CatapultTopicFile(mProject);
-										splitTopicBody = XmlDocumentWrapper.CreateEmptyMadCapXhtmlTopic(true);
-										splitTopicFile.Document = splitTopicBody;
-
-										childBody = splitTopicFile.AcquireBody();
-
-										childNode = childBody.AddChild(nextNode.Name);
-										childNode2 = childNode.AddChild("li");
 										name = CheckVariable(childNode1);
 										AppendNewNode(splitTopicBody, childNode2, childNode1);
 									}

@@ -29,7 +29,7 @@ namespace D2HImport.Tests
 Check this.
 -->
 <div data-role=""c1-widget"" data-name=""Note""><div data-name=""content""><p>Save often.</p></div></div>
-<p><img src=""images/logo.png"" /> <a href=""#_Toc100"">Jump</a> <object data=""media/clip.mp4"" width=""320"" height=""240""></object></p>
+<p><img src=""images/logo.png"" /> <a href=""#_Toc100"">Jump</a> <object data=""media/clip.mp4"" width=""320"" height=""240""></object> <object width=""640"" height=""480""><param name=""movie"" value=""intro.swf"" />Intro film</object></p>
 <div data-role=""c1-widget"" data-name=""TopicContents""></div>
 </body>
 </html>";
@@ -49,6 +49,14 @@ Check this.
 <p>One with <c1hvariable d2hml=""variable=ProductName"">Acme</c1hvariable>.</p>
 <h2>Section A</h2>
 <p>See <c1hjump d2hml=""topic=Setup"">Setting up</c1hjump>.</p>
+</body>
+</html>";
+
+		const string Lists = @"<?xml version=""1.0"" encoding=""utf-8""?>
+<html xmlns=""http://www.w3.org/1999/xhtml"">
+<head><title>Lists</title></head>
+<body><ul><li>Overview</li><h2>Basics</h2></ul>
+<p>Basics text.</p>
 </body>
 </html>";
 
@@ -82,11 +90,13 @@ Check this.
 				.Row("files", "id", 3, "name", "Chapters.xml", "type", 10, "singletopic", false, "topic", 3)
 				.Row("files", "id", 4, "name", "Snippets.xml", "type", 10, "singletopic", false, "variable", true)
 				.Row("files", "id", 5, "name", "Glossary.xml", "type", 10, "singletopic", true, "topic", 6)
+				.Row("files", "id", 6, "name", "Lists.xml", "type", 10, "singletopic", false, "topic", 7)
 				.Row("topics", "id", 1, "title", "Introduction", "file", 1, "url", "Intro.htm")
 				.Row("topics", "id", 2, "title", "Setup", "file", 2, "url", "Setup.htm")
 				.Row("topics", "id", 3, "title", "Chapter One", "file", 3, "url", "Chapters.htm#one")
 				.Row("topics", "id", 4, "title", "Section A", "file", 3, "url", "Chapters.htm#a")
 				.Row("topics", "id", 6, "title", "Glossary", "file", 5, "url", "Glossary.htm")
+				.Row("topics", "id", 7, "title", "Basics", "file", 6, "url", "Lists.htm#basics")
 				.Row("variables", "id", 1, "name", "ProductName", "text", "Acme", "condition", "")
 				.Row("groups", "id", 1, "name", "Basics").Row("assoc", "id", 1, "topic", 1, "group", 1)
 				.Row("keywords", "id", 1, "name", "Getting started").Row("index", "id", 1, "topic", 1, "keyword", 1)
@@ -97,7 +107,7 @@ Check this.
 				.Row("links", "id", 1, "topic", 1, "text", "Setting up|topic=Setup", "goto", 2)
 				.Row("links", "id", 2, "topic", 1, "text", "Details|topic=Setup", "goto", 2, "anchor", "details")
 				.Row("links", "id", 3, "topic", 1, "text", "Jump", "goto", 2, "autolink", "_d2h__Toc100_1")
-				.File("Intro.xml", Intro).File("Setup.xml", Setup).File("Chapters.xml", Chapters)
+				.File("Intro.xml", Intro).File("Setup.xml", Setup).File("Chapters.xml", Chapters).File("Lists.xml", Lists)
 				.File("Snippets.xml", Snippets).File("Glossary.xml", Glossary)
 				.File("images/logo.png", "PNG").File("media/clip.mp4", "MP4");
 			Folder = mProject.Import();
@@ -148,7 +158,7 @@ Check this.
 			Assert.Contains("<p MadCap:conditions=\"Targets.Web\">Block.</p>", topic);
 			Assert.Contains("<p><MadCap:keywordLink style=\"mc-label: 'Related'\" term=\"Setup;Install\" /> <MadCap:concept term=\"Basics\" />basics</p>", topic);
 			Assert.Contains("basics</p>\n\n<div><p>Save often.</p></div>", topic);
-			Assert.Contains("<a href=\"Setup.htm#_Toc100\">Jump</a> <object src=\"Resources/Multimedia/clip.mp4\" style=\"width: 320;height: 240;\"></object></p>\n<MadCap:miniTocProxy />", topic);
+			Assert.Contains("<a href=\"Setup.htm#_Toc100\">Jump</a> <object src=\"Resources/Multimedia/clip.mp4\" style=\"width: 320;height: 240;\"></object> <object style=\"width: 640;height: 480;\"></object></p>\n<MadCap:miniTocProxy />", topic);
 			Assert.DoesNotContain("<c1", topic);
 			Assert.DoesNotContain("d2hml", topic);
 		}
@@ -162,6 +172,8 @@ Check this.
 			Assert.Contains("<body>\n<h1>Chapter One</h1>\n<p>One with <MadCap:variable name=\"Variables.ProductName\" />.</p>\n</body>", one);
 			Assert.Contains("<body><h2>Section A</h2>\n<p>See <MadCap:xref href=\"Setup.htm\">Setting up</MadCap:xref>.</p>\n</body>", a);
 			Assert.False(File.Exists(Path.Combine(mProject.Folder, "Content/Chapters.htm")));
+			// A heading after the first item of a leading list joins that topic and names it.
+			Assert.Contains("<li>Overview</li><li><h2>Basics</h2></li></ul>\n<p>Basics text.</p>", mProject.Read("Content/Basics.htm"));
 		}
 
 		[Fact]
