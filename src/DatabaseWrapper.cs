@@ -793,8 +793,8 @@ namespace TELTATRO.CatapultD2HImportKit
          {
             // The value is a semicolon-separated list, and empty entries are kept as they are. For
             // example, "Media;Images" gives "Media" and "Images", while "Media;;Images" gives
-            // three entries, the middle one an empty string.
-            foreach (string folder in mediaFolderDef.Value.Split(';'))
+            // three entries, the middle one an empty string. A null value reads as empty.
+            foreach (string folder in (mediaFolderDef.Value ?? String.Empty).Split(';'))
             {
                folders.Add(folder);
             }

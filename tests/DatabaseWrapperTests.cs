@@ -75,6 +75,7 @@ namespace D2HImport.Tests
 			{
 				project
 					.Row("targets", "id", 1, "name", null, "type", null, "dirty", null)
+					.Row("extender", "id", 1, "name", "DocumentSourceFolder", "value", null)
 					.Row("links", "id", 1, "text", "A|topic=A", "originaltag", "A")
 					.Row("links", "id", 2, "text", "B|topic=B", "originaltag", "B")
 					.Row("links", "id", 3, "text", null, "originaltag", "A");
@@ -82,6 +83,7 @@ namespace D2HImport.Tests
 
 				AccessTargetType target = db.GetTargetTypes().Single();
 				Assert.Equal(new object[] { 1, null, 0 }, new object[] { target.ID, target.Name, target.Type });
+				Assert.Equal(new[] { "" }, db.GetDocumentSourceFolders());
 				Assert.Equal(new[] { 1, 3 }, db.GetLinksToResource("A").Select(x => x.ID));
 				Assert.Null(db.GetLinksToResource("A")[1].Text);
 				Assert.Equal(new[] { 1, 2, 3 }, db.GetLinksToResource(null).Select(x => x.ID));
