@@ -113,15 +113,17 @@ namespace TELTATRO.CatapultD2HImportKit
         {
             if (object.ReferenceEquals(c, mFileBrowser))
             {
-                FolderBrowserDialog b = new FolderBrowserDialog();
-                b.Description = S.Get(77, "Select a folder for the imported project:");
-                b.ShowNewFolderButton = true;
-                if (b.ShowDialog() == DialogResult.OK)
+                using (FolderBrowserDialog b = new FolderBrowserDialog())
                 {
-                    sync_attribute_Folder.Text = b.SelectedPath;
-                    // Refreshes the UI tree from the button so dependent state sees the new
-                    // folder.
-                    RootDialog.UpdateUITree(mFileBrowser);
+                    b.Description = S.Get(77, "Select a folder for the imported project:");
+                    b.ShowNewFolderButton = true;
+                    if (b.ShowDialog() == DialogResult.OK)
+                    {
+                        sync_attribute_Folder.Text = b.SelectedPath;
+                        // Refreshes the UI tree from the button so dependent state sees the new
+                        // folder.
+                        RootDialog.UpdateUITree(mFileBrowser);
+                    }
                 }
                 return true;
             }

@@ -27,6 +27,7 @@ namespace TELTATRO.CatapultD2HImportKit
         private CheckBox mHide;
         private DataGridView sync_attribute_Language;
         private TableLayoutPanel tableLayoutPanel1;
+        private Font mBoldFont;
 
         public override void InitLocalizedStrings()
         {
@@ -83,7 +84,8 @@ namespace TELTATRO.CatapultD2HImportKit
                     if (lang.SSCEDictionaries.Count > 0 || lang.Code == "none" || (dict.GetDictionary(lang.Code) != null && dict.GetDictionary(lang.Code).HasSpellCheck))
                     {
                         cell.Style = new DataGridViewCellStyle();
-                        cell.Style.Font = new Font(this.Font, FontStyle.Bold);
+                        // One bold font serves every rebuild, and is disposed with the page.
+                        cell.Style.Font = mBoldFont ?? (mBoldFont = new Font(this.Font, FontStyle.Bold));
                     }
                 }
             }
@@ -196,6 +198,8 @@ namespace TELTATRO.CatapultD2HImportKit
             {
                 if (components != null)
                     components.Dispose();
+                if (mBoldFont != null)
+                    mBoldFont.Dispose();
             }
             base.Dispose(disposing);
         }
