@@ -946,8 +946,9 @@ namespace TELTATRO.CatapultD2HImportKit
             {
                 variablesFile.VariableSet.DefineForImport(mVariables[i].Name, mVariables[i].Text, mVariables[i].DateTimeType, mVariables[i].DateTimeFormat);
 
-                // If it hasn't been added to the main map, we can safely assume it's target specific
-                if (mVariables[i].Condition.Contains("target="))
+                // If it hasn't been added to the main map, we can safely assume it's target specific.
+                // A null condition reads as empty.
+                if ((mVariables[i].Condition ?? String.Empty).Contains("target="))
                 {
                     GenerateTargetFileDefaultVariableConditions(mVariables[i]);
                 }

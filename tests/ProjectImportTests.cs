@@ -29,7 +29,7 @@ namespace D2HImport.Tests
 				.Row("attributes", "id", 1, "name", "Platform", "value", "Windows")
 				.Row("attributes", "id", 2, "name", "Audience", "value", "Expert")
 				.Row("attributes", "id", 3, "name", "Platform", "value", "Mac")
-				.Row("variables", "id", 1, "name", "Product", "text", "Acme", "condition", "")
+				.Row("variables", "id", 1, "name", "Product", "text", "Acme", "condition", null)
 				.Row("variables", "id", 2, "name", "Built", "text", "", "condition", "", "properties", "event:2,mask:dd/MM/yyyy")
 				.Row("variables", "id", 3, "name", "Edition", "text", "Online", "condition", "target=Web")
 				.Row("variables", "id", 4, "name", "Medium", "text", "Paper", "condition", "x=1;target=Print+Web")
