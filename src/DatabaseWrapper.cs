@@ -252,7 +252,7 @@ namespace TELTATRO.CatapultD2HImportKit
                {
                   while (r.Read())
                   {
-                     AccessVariable var = new AccessVariable();
+                     AccessVariable variable = new AccessVariable();
                      for (int i = 0; i < r.FieldCount; i++)
                      {
                         string name = r.GetName(i);
@@ -261,18 +261,18 @@ namespace TELTATRO.CatapultD2HImportKit
                            continue;
 
                         if (name == "id")
-                           var.ID = Convert.ToInt32(r.GetValue(i));
+                           variable.ID = Convert.ToInt32(r.GetValue(i));
                         if (name == "name")
-                           var.Name = Convert.ToString(r.GetValue(i));
+                           variable.Name = Convert.ToString(r.GetValue(i));
                         if (name == "text")
-                           var.Text = Convert.ToString(r.GetValue(i));
+                           variable.Text = Convert.ToString(r.GetValue(i));
                         if (name == "condition")
-                           var.Condition = Convert.ToString(r.GetValue(i));
+                           variable.Condition = Convert.ToString(r.GetValue(i));
                         if (name == "properties")
-                           var.Properties = Convert.ToString(r.GetValue(i));
+                           variable.Properties = Convert.ToString(r.GetValue(i));
                      }
 
-                     variables.Add(var);
+                     variables.Add(variable);
                   }
                }
             }
@@ -784,17 +784,17 @@ namespace TELTATRO.CatapultD2HImportKit
 
          // The whole extender table is read again on every call, and the key is compared without
          // regard to case. If several rows share the key, the first one the reader returns wins.
-         AccessExtender mediaFolderDef = GetExtenders().Where(extender =>
+         AccessExtender folderDef = GetExtenders().Where(extender =>
             {
                return extender.Name.EqualsIgnoreCase(folderKey);
             }).FirstOrDefault();
 
-         if (mediaFolderDef != null)
+         if (folderDef != null)
          {
             // The value is a semicolon-separated list, and empty entries are kept as they are. For
             // example, "Media;Images" gives "Media" and "Images", while "Media;;Images" gives
             // three entries, the middle one an empty string. A null value reads as empty.
-            foreach (string folder in (mediaFolderDef.Value ?? String.Empty).Split(';'))
+            foreach (string folder in (folderDef.Value ?? String.Empty).Split(';'))
             {
                folders.Add(folder);
             }

@@ -176,7 +176,7 @@ namespace TELTATRO.CatapultD2HImportKit {
 			}
 		}
 		/// <summary>
-		/// Backed by mNumber. IsGlossaryFile compares this value, not ID, against the topic id.
+		/// Backed by mNumber. IsGlossaryFile compares this value, not ID, against the file id.
 		/// </summary>
 		public int AccessFileNumber {
 			get {
@@ -214,9 +214,9 @@ namespace TELTATRO.CatapultD2HImportKit {
 		/// True only when AccessFileNumber equals the given id and Name is exactly "glossary". The
 		/// string comparison is case-sensitive, so "Glossary" does not match.
 		/// </summary>
-		public bool IsGlossaryFile(int topicID)
+		public bool IsGlossaryFile(int fileID)
 		{
-			return (mNumber == topicID && mName == "glossary");
+			return (mNumber == fileID && mName == "glossary");
 		}
 	}
 	
@@ -964,8 +964,8 @@ namespace TELTATRO.CatapultD2HImportKit {
 			}
 		}
 		/// <summary>
-		/// Assigning this also recomputes DateTimeType and DateTimeFormat. Set it after any other
-		/// field the parse might depend on, and expect a null assignment to throw.
+		/// Assigning this also recomputes DateTimeType and DateTimeFormat. A null assignment
+		/// throws.
 		/// </summary>
 		public string Properties {
 			get {
@@ -1001,17 +1001,17 @@ namespace TELTATRO.CatapultD2HImportKit {
 			// "event:2,mask:dd/MM/yyyy" gives DateTimeType "DateTime" and DateTimeFormat
 			// "dd/MM/yyyy". A comma inside a mask splits it, so "mask:MMM d, yyyy" keeps only "MMM
 			// d" and drops " yyyy".
-			string[] split = mProperties.Split(new char[] {','}, System.StringSplitOptions.RemoveEmptyEntries);
-			foreach(string p in split)
+			string[] entries = mProperties.Split(new char[] {','}, System.StringSplitOptions.RemoveEmptyEntries);
+			foreach(string entry in entries)
 			{
 				// Empty pieces are dropped, so "event:" gives one piece and is skipped. A mask
 				// containing a colon, such as "mask:h:mm", gives three pieces. It misses the event
 				// test and still reaches the mask check below.
-				string[] split2 = p.Split(new char[]{':'}, System.StringSplitOptions.RemoveEmptyEntries);
-				if (split2.Length == 2)
+				string[] parts = entry.Split(new char[]{':'}, System.StringSplitOptions.RemoveEmptyEntries);
+				if (parts.Length == 2)
 				{
-					string name = split2[0];
-					string value = split2[1];
+					string name = parts[0];
+					string value = parts[1];
 					// Only "event" is matched here, and the match is case-sensitive. A two-piece
 					// "mask:d" falls through to the prefix check below.
 					if (name == "event")
@@ -1037,11 +1037,11 @@ namespace TELTATRO.CatapultD2HImportKit {
 				}
 				// This test is on the whole entry, not the split pieces, so masks with colons
 				// survive intact.
-				if (p.StartsWith("mask:"))
+				if (entry.StartsWith("mask:"))
 				{
 					// Replace removes every "mask:" in the entry, not just the prefix. "mask:"
 					// with nothing after it sets the format to an empty string.
-					mDateTimeFormat = p.Replace("mask:", string.Empty);
+					mDateTimeFormat = entry.Replace("mask:", string.Empty);
 				}
 			}
 		}
