@@ -83,8 +83,7 @@ namespace TELTATRO.CatapultD2HImportKit
 			(System.ComponentModel.CancelEventArgs e)
 		{
 			
-			// Unlike the other pages, this checks IsGoingBack and InClosing on WizardDialog rather
-			// than on ParentWizard.
+			// This checks IsGoingBack and InClosing on WizardDialog rather than on ParentWizard.
 			if (WizardDialog.IsGoingBack)
 			{
 				base.OnValidateInput (e);

@@ -20,8 +20,9 @@ namespace TELTATRO.CatapultD2HImportKit
 		private System.Windows.Forms.GroupBox mGroupBoxTopics;
 
 		/// <summary>
-		/// The sync_attribute_ prefix on these radio buttons looks like a naming convention for
-		/// binding controls to settings; nothing in this file reads their state.
+		/// Bound by their sync_attribute_ names to attribute_LinksAsXrefs and
+		/// attribute_LinksAsHyperlinks in the wizard's property bag; the wizard reads
+		/// attribute_LinksAsXrefs when it starts the import.
 		/// </summary>
 		private System.Windows.Forms.RadioButton sync_attribute_LinksAsXrefs;
 		private System.Windows.Forms.RadioButton sync_attribute_LinksAsHyperlinks;

@@ -81,8 +81,8 @@ namespace TELTATRO.CatapultD2HImportKit
 				}
 				UserAssistent ua = new UserAssistent();
 				ua.ReportException(S.Get(88, "Project Importer (Internal Error): ") + ex.Message);
-				// Failed and UserAborted are set after reporting so the finish handler reports
-				// failure and does not treat the run as successful.
+				// Failed and UserAborted are set after reporting so the finish handler takes its
+				// abort branch and does not treat the run as successful.
 				Importer.Failed = true;
 				UserAborted = true;
 			}

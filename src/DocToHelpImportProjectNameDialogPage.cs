@@ -113,13 +113,13 @@ namespace TELTATRO.CatapultD2HImportKit
         {
             if (object.ReferenceEquals(c, mFileBrowser))
             {
-                using (FolderBrowserDialog b = new FolderBrowserDialog())
+                using (FolderBrowserDialog folderDialog = new FolderBrowserDialog())
                 {
-                    b.Description = S.Get(77, "Select a folder for the imported project:");
-                    b.ShowNewFolderButton = true;
-                    if (b.ShowDialog() == DialogResult.OK)
+                    folderDialog.Description = S.Get(77, "Select a folder for the imported project:");
+                    folderDialog.ShowNewFolderButton = true;
+                    if (folderDialog.ShowDialog() == DialogResult.OK)
                     {
-                        sync_attribute_Folder.Text = b.SelectedPath;
+                        sync_attribute_Folder.Text = folderDialog.SelectedPath;
                         // Refreshes the UI tree from the button so dependent state sees the new
                         // folder.
                         RootDialog.UpdateUITree(mFileBrowser);
@@ -138,9 +138,9 @@ namespace TELTATRO.CatapultD2HImportKit
                 RootDialog.UpdateUI();
             }
 
-            string m_p_package = GetControlString(sync_attribute_Name);
+            string projectName = GetControlString(sync_attribute_Name);
             Url path = new Url(GetControlString(sync_attribute_Folder), UrlParseOptions.Default, UriKind.RelativeOrAbsolute);
-            path.AppendFolder(m_p_package);
+            path.AppendFolder(projectName);
         }
         protected override void OnValidateInput(System.ComponentModel.CancelEventArgs e)
         {
@@ -172,14 +172,14 @@ namespace TELTATRO.CatapultD2HImportKit
             }
 
             string projName = GetControlString(sync_attribute_Name);
-            Url umPath = new Url(GetControlString(sync_attribute_Folder), UrlParseOptions.Default, UriKind.RelativeOrAbsolute);
+            Url projectFolder = new Url(GetControlString(sync_attribute_Folder), UrlParseOptions.Default, UriKind.RelativeOrAbsolute);
             // The target is folder plus name. For example, folder C:\Docs\My Projects and name
             // Manual give C:\Docs\My Projects\Manual. If that directory already exists, the page
             // is blocked.
-            umPath.AppendFolder(projName);
-            if (FileSystem.Shared.DoesDirectoryExist(umPath))
+            projectFolder.AppendFolder(projName);
+            if (FileSystem.Shared.DoesDirectoryExist(projectFolder))
             {
-                UA.Format(S.Get(80, "The folder {0} already exists.\nPlease enter another project name or pick another folder."), umPath.ToFileSystemPath(), projName);
+                UA.Format(S.Get(80, "The folder {0} already exists.\nPlease enter another project name or pick another folder."), projectFolder.ToFileSystemPath(), projName);
                 UA.ReportException();
                 ShowValidationError(sync_attribute_Name);
                 e.Cancel = true;

@@ -75,7 +75,7 @@ namespace TELTATRO.CatapultD2HImportKit
             {
                 WizardDialog.ParentWizard.WizardSubheading = S.Get(25, "Pick project to import");
 
-                // The next page depends on whether this dialog is itself the parent wizard:
+                // The next page depends on whether this page's wizard is the parent wizard:
                 // "ProjectNameD2H" if so, otherwise "ImportCSSD2H".
                 if (object.ReferenceEquals(WizardDialog.ParentWizard, WizardDialog))
                 {
@@ -108,19 +108,19 @@ namespace TELTATRO.CatapultD2HImportKit
                         fileBrowser.InitialDirectory = url;
                     }
                     fileBrowser.Filter = S.Get(16, "Doc-To-Help Project Files (*.d2h)|*.d2h");
-                    Control arg = null;
+                    Control owner = null;
                     // While hidden (during init), the page cannot own the dialog, so the wizard's
                     // caller does.
                     if (Visible)
                     {
-                        arg = this;
+                        owner = this;
                     }
                     else
                     {
-                        arg = WizardDialog.Caller;
+                        owner = WizardDialog.Caller;
                     }
 
-                    if (fileBrowser.Run(arg) == DialogResult.OK)
+                    if (fileBrowser.Run(owner) == DialogResult.OK)
                     {
                         this.sync_attribute_Source.Text = fileBrowser.FileName;
                         this.mSelectedProjectFile = fileBrowser.FileName;
@@ -128,8 +128,6 @@ namespace TELTATRO.CatapultD2HImportKit
                         // force update, otherwise PropertyBag property saving does not happen until the next OnUpdateUI event
                         // e.g. click Browse, then press Next quickly
                         DialogPropertyPath propertyPath = GetMappedSyncName(sync_attribute_Source);
-                        // Writes to the property bag at once. Otherwise the value is saved only on
-                        // the next OnUpdateUI, and a quick Next would miss it.
                         WizardDialog.PropertyBag[propertyPath] = GetControl(sync_attribute_Source);
 
                         // The folder of the chosen file is stored, not the file itself.

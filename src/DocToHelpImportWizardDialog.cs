@@ -93,17 +93,17 @@ namespace TELTATRO.CatapultD2HImportKit
 			// Language
 			string lang = this.RootDialog.PropertyBag.GetString("attribute_Language");
 
-			Url federatedHelpProjectUrl = new Url(source, UrlParseOptions.Default, UriKind.RelativeOrAbsolute);
+			Url projectSourceUrl = new Url(source, UrlParseOptions.Default, UriKind.RelativeOrAbsolute);
 			D2HImporterOptions options = new D2HImporterOptions();
 			options.RelatedTopics = relatedTopicsMacros;
 			options.LinksAsXrefs = linksAsXrefs;
 
-			mImporter = new D2HImporter(federatedHelpProjectUrl, options);
+			mImporter = new D2HImporter(projectSourceUrl, options);
 			// The new project is built from the empty project template that ships with the
 			// application.
 			mImporter.TemplateProjectUrl = new Url(string.Format("applanguage:Templates\\Projects\\Empty.{0}\\Empty.{0}", CatapultProject.Extension), UrlParseOptions.Default, UriKind.RelativeOrAbsolute);
-			mImporter.ProjectSourceUrl = federatedHelpProjectUrl;
-			mImporter.ProjectSourceFolder = new Url(federatedHelpProjectUrl.ToFolderPath(), UrlParseOptions.Default, UriKind.RelativeOrAbsolute);
+			mImporter.ProjectSourceUrl = projectSourceUrl;
+			mImporter.ProjectSourceFolder = new Url(projectSourceUrl.ToFolderPath(), UrlParseOptions.Default, UriKind.RelativeOrAbsolute);
 			mImporter.TargetFolder = new Url(projectFolder, UrlParseOptions.Default, UriKind.RelativeOrAbsolute);
 			// The project file sits in a subfolder named after the project, e.g. folder "C:\Docs"
 			// and name "Guide" give "C:\Docs\Guide\Guide." plus the project extension.
@@ -137,10 +137,10 @@ namespace TELTATRO.CatapultD2HImportKit
 				Log("Output", S.Get(33, "Deleting project folder..."));
 				// Deletes the folder holding the target project file, which is the per-project
 				// subfolder rather than the folder the user chose.
-				Url targetUrl = new Url(mImporter.TargetUrl.ToFolderPath(), UrlParseOptions.Default, UriKind.RelativeOrAbsolute);
-				if(FileSystem.Shared.DoesDirectoryExist(targetUrl))
+				Url targetFolder = new Url(mImporter.TargetUrl.ToFolderPath(), UrlParseOptions.Default, UriKind.RelativeOrAbsolute);
+				if(FileSystem.Shared.DoesDirectoryExist(targetFolder))
 				{
-					FileSystem.Shared.DeleteFolder(targetUrl);
+					FileSystem.Shared.DeleteFolder(targetFolder);
 				}
 				this.ParentWizard.DialogResult = DialogResult.Cancel;
 				Application.DoEvents();               
@@ -204,9 +204,9 @@ namespace TELTATRO.CatapultD2HImportKit
 
 			// OK stays disabled until source, name and folder are all non-empty; whitespace-only
 			// values still pass.
-			bool enableNextButton = !string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(folder) && !string.IsNullOrEmpty(url);
+			bool enableOkButton = !string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(folder) && !string.IsNullOrEmpty(url);
 
-			EnableOkButton(enableNextButton);
+			EnableOkButton(enableOkButton);
 		}
 
         public override void UpdateUI(Control c)
