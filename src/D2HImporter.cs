@@ -23,7 +23,6 @@ using TELTATRO.XmlKit;
 
 namespace TELTATRO.CatapultD2HImportKit
 {
-    #region code
     /// <summary>
     /// Imports a legacy help project. The database index is read first, then the topic, snippet,
     /// glossary and stylesheet files on disk are converted into project files. mGenericFilesMap
@@ -343,7 +342,7 @@ namespace TELTATRO.CatapultD2HImportKit
                                 if (inputXml != null)
                                 {
                                     // Do any post-formatting fixes to the XML file
-                                    XmlDocument qManipulateTopic = inputXml.ToXmlDocument();
+                                    XmlDocument topicXml = inputXml.ToXmlDocument();
 
                                     Trace.WriteLine(@"Target path before changing extension: " + targetTopicPath);
                                     // Every converted topic is saved as .htm. GetUniqueFilename
@@ -364,7 +363,7 @@ namespace TELTATRO.CatapultD2HImportKit
                                         currentTopic.Url = targetTopicPath.Name;
                                     }
 
-                                    GenerateFile(qManipulateTopic, targetTopicPath);
+                                    GenerateFile(topicXml, targetTopicPath);
                                 }
                             }
                         }
@@ -420,7 +419,6 @@ namespace TELTATRO.CatapultD2HImportKit
             foreach (KeyValuePair<IUrl, KeyValuePair<IUrl, IUrl>> pair in mGenericFilesMap)
             {
                 KeyValuePair<IUrl, IUrl> tempPair = pair.Value;
-                IUrl originalUrl = tempPair.Key;
                 IUrl newUrl = tempPair.Value;
 
                 if (newUrl.DoesFileExist())
@@ -469,15 +467,14 @@ namespace TELTATRO.CatapultD2HImportKit
             {
                 foreach (Url folderPath in mCSSFolders)
                 {
-                    CssStylesheet sheet = new CssStylesheet();
                     CssStylesheetLinkList list = new CssStylesheetLinkList();
                     CssComputedStylesheet computedSheet = new CssComputedStylesheet();
 
                     if(folderPath.DoesDirectoryExist())
                     {
-                        foreach (String dir in Directory.GetFiles(folderPath.ToFileSystemPath()))
+                        foreach (String filePath in Directory.GetFiles(folderPath.ToFileSystemPath()))
                         {
-                            Url currentFile = new Url(dir);
+                            Url currentFile = new Url(filePath);
 
                             if (currentFile.DoesFileExist() && currentFile.HasExtensionIn(FileExtensions.StyleSheet))
                             {
@@ -514,14 +511,14 @@ namespace TELTATRO.CatapultD2HImportKit
                             export.Close();
 
                             // Load sheet and clean up up all the property values
-                            CssStylesheet decompiledSheet = new CssStylesheet();
+                            CssStylesheet reloadedSheet = new CssStylesheet();
                             Dictionary<string, CssRulesetItem> ruleMap = new Dictionary<string, CssRulesetItem>();
 
                             // The exported sheet is reloaded so every declaration can be
                             // lower-cased and duplicate selectors dropped.
-                            if (decompiledSheet.TryLoad(sheetOutputUrl))
+                            if (reloadedSheet.TryLoad(sheetOutputUrl))
                             {
-                                foreach (CssRulesetItem rule in decompiledSheet.Items)
+                                foreach (CssRulesetItem rule in reloadedSheet.Items)
                                 {
                                     String key = rule.SelectorString;
                                     List<CssDeclarationItem> tempProperties = new List<CssDeclarationItem>();
@@ -530,9 +527,7 @@ namespace TELTATRO.CatapultD2HImportKit
                                     foreach (CssDeclarationItem property in rule.Declarations)
                                     {
                                         // Re-parses the lower-cased text of each declaration.
-                                        CssDeclarationItem temp = CssReader.TryParseDeclaration(property.ToString().ToLower());
-
-                                        tempProperties.Add(temp);
+                                        tempProperties.Add(CssReader.TryParseDeclaration(property.ToString().ToLower()));
                                     }
                                     rule.Declarations.Clear();
 
@@ -552,14 +547,14 @@ namespace TELTATRO.CatapultD2HImportKit
                                 // Update stylesheet to the newly cleaned values
                                 if (ruleMap.Count > 0)
                                 {
-                                    decompiledSheet.Clear();
+                                    reloadedSheet.Clear();
 
                                     foreach (KeyValuePair<string, CssRulesetItem> rule in ruleMap)
                                     {
-                                        decompiledSheet.Insert(decompiledSheet.Items.Count, rule.Value);
+                                        reloadedSheet.Insert(reloadedSheet.Items.Count, rule.Value);
                                     }
 
-                                    decompiledSheet.Save();
+                                    reloadedSheet.Save();
                                 }
                             }
                         }
@@ -603,7 +598,7 @@ namespace TELTATRO.CatapultD2HImportKit
             projectFolder.AppendFile(mTargetUrl.NameWithoutExtension);
             mProjectFolder = projectFolder;
 
-            // Path to the project file, { targetfolder }/{ learningmodule }.flprj
+            // Path to the project file, {targetfolder}/{name}/{name}.flprj
 
             Url projectFile = new Url(mProjectFolder);
             projectFile.AppendFile(mTargetUrl.NameWithoutExtension, CatapultProject.Extension);
@@ -820,7 +815,7 @@ namespace TELTATRO.CatapultD2HImportKit
                 if (!mGenericFilesMap.ContainsKey(sourcePath))
                 {
                     // Construct target path
-                    // Targets go to root of Content
+                    // The default target is the project's Targets folder
                     Url targetPath = new Url(mProject.TargetFolder);
 
                     // Style files go to root of Stylesheets
@@ -1048,14 +1043,14 @@ namespace TELTATRO.CatapultD2HImportKit
             // Clean up XML
             XmlNode root = file.Document.FirstChild;
             List<int> colors = new List<int>();
-            Color backgroundColor = Color.Transparent;
+            Color previousColor = Color.Transparent;
             for (int i = 0; i < map.Count; i++)
             {
                 XmlElement element = XmlDocumentWrapper.CreateElement(file.Document, "ConditionTag");
 
                 // Generate a new color
-                Color conditionTagColor = Color.FromArgb(GraphicsHelper.Shared.GenerateRandomColor(CollectColors(colors, backgroundColor.ToArgb())));
-                backgroundColor = conditionTagColor;
+                Color conditionTagColor = Color.FromArgb(GraphicsHelper.Shared.GenerateRandomColor(CollectColors(colors, previousColor.ToArgb())));
+                previousColor = conditionTagColor;
 
                 element.SetAttribute("Comment", "");
                 element.SetAttribute("Name", map.ElementAt(i).Key);
@@ -1066,8 +1061,8 @@ namespace TELTATRO.CatapultD2HImportKit
 
             ExecContext.LogStandard(S.Get(55, "Creating: ") + filename + ".flcts");
 
-            IUrl containerDataPath = mProject.ConditionTagSetFolder.AddFile(filename + ".flcts");
-            XmlDocumentWrapper.SaveAsXhtml(file.Document, containerDataPath);
+            IUrl tagSetPath = mProject.ConditionTagSetFolder.AddFile(filename + ".flcts");
+            XmlDocumentWrapper.SaveAsXhtml(file.Document, tagSetPath);
             ThrowOnAborted();
         }
 
@@ -1084,12 +1079,12 @@ namespace TELTATRO.CatapultD2HImportKit
         /// </summary>
         void ImportAliasFile()
         {
-            Dictionary<IUrl, int> collusionMap = new Dictionary<IUrl, int>();
-            IUrl testUrl = null;
+            Dictionary<IUrl, int> collisionMap = new Dictionary<IUrl, int>();
+            IUrl sourcePath = null;
 
             CatapultAliasFile aliasMap = new CatapultAliasFile(mProject);
-            CatapultHeaderFile id = new CatapultHeaderFile(mProject);
-            id.Document = new XmlDocument();
+            CatapultHeaderFile headerFile = new CatapultHeaderFile(mProject);
+            headerFile.Document = new XmlDocument();
 
             // This controls the generation of the aliases
             for (int i = 0; i < mAliases.Count; i++)
@@ -1102,7 +1097,7 @@ namespace TELTATRO.CatapultD2HImportKit
                     bool foundKey = false;
                     IUrl url = new Url(tempTopic.Url);
                     // Finds the imported file by the topic's original database URL, which is the
-                    // Key of the map entry. testUrl records the source path and is used for
+                    // Key of the map entry. sourcePath records the entry's own key and is used for
                     // collision counting.
                     foreach (KeyValuePair<IUrl, KeyValuePair<IUrl, IUrl>> pair in mGenericFilesMap)
                     {
@@ -1112,39 +1107,39 @@ namespace TELTATRO.CatapultD2HImportKit
                         {
                             url = tempPair.Value;
                             foundKey = true;
-                            testUrl = pair.Key;
+                            sourcePath = pair.Key;
                             break;
                         }
                     }
 
                     if (foundKey)
                     {
-                        string tempUrl = url.NameWithoutExtension;
+                        string aliasName = url.NameWithoutExtension;
 
                         // Repeats of the same source file get numbered names. Example: three
                         // aliases to Intro.htm give "Intro", "Intro_1" and "Intro_2".
-                        if (!collusionMap.TryGetValue(testUrl, out int collisionCount))
+                        if (!collisionMap.TryGetValue(sourcePath, out int collisionCount))
                         {
-                            collusionMap.Add(testUrl, 1);
+                            collisionMap.Add(sourcePath, 1);
                         }
                         else
                         {
-                            tempUrl = tempUrl + "_" + collisionCount++;
-                            collusionMap.Remove(testUrl);
-                            collusionMap.Add(testUrl, collisionCount);
+                            aliasName = aliasName + "_" + collisionCount++;
+                            collisionMap.Remove(sourcePath);
+                            collisionMap.Add(sourcePath, collisionCount);
                         }
 
                         // Spaces become underscores. Example: "Getting Started_1" becomes
                         // "Getting_Started_1".
-                        tempUrl = tempUrl.Replace(" ", "_");
+                        aliasName = aliasName.Replace(" ", "_");
                         XmlElement element = XmlDocumentWrapper.CreateElement(aliasMap.Document, "Map");
-                        element.SetAttribute("Name", tempUrl);
+                        element.SetAttribute("Name", aliasName);
                         element.SetAttribute("Link", @"/Content/" + url.GetFileNameAndExtension());
                         aliasMap.Document.FirstChild.AppendChild(element);
 
                         // The same cleaned name ties the header identifier to the alias map entry,
-                        // so both files must use tempUrl.
-                        id.AddNewIdentifier(tempUrl, mAliases[i].ContextID);
+                        // so both files must use aliasName.
+                        headerFile.AddNewIdentifier(aliasName, mAliases[i].ContextID);
                     }
                 }
             }
@@ -1160,8 +1155,8 @@ namespace TELTATRO.CatapultD2HImportKit
             ExecContext.LogStandard(S.Get(57, "Creating: HeaderFile.h"));
 
             // Write header file
-            id.SourceUrl = mProject.AliasFileFolder.AddFile("HeaderFile.h");
-            id.Save();
+            headerFile.SourceUrl = mProject.AliasFileFolder.AddFile("HeaderFile.h");
+            headerFile.Save();
             ThrowOnAborted();
         }
 
@@ -1364,7 +1359,7 @@ namespace TELTATRO.CatapultD2HImportKit
             return urlList;
         }
 
-        // Collect description based on Word style sheet export
+        // Collect the resources a stylesheet links to, nested stylesheets included
         UrlList CollectStyleSheetResources(Url resource)
         {
             UrlList list = new UrlList();
@@ -1408,10 +1403,10 @@ namespace TELTATRO.CatapultD2HImportKit
                 // Search for items with a parent that match our current collection
                 foreach (Url currentUrl in resources)
                 {
-                    IUrl tempUrl = (IUrl)currentUrl.Tag;
+                    IUrl parentUrl = (IUrl)currentUrl.Tag;
 
                     // Check for match and process
-                    if (orderedList.Contains(tempUrl))
+                    if (orderedList.Contains(parentUrl))
                     {
                         completeList.Insert(0, currentUrl);
                         newlyAddedList.Add(currentUrl);
@@ -1432,11 +1427,11 @@ namespace TELTATRO.CatapultD2HImportKit
         /// </summary>
         String UpdateStyleSheetLinks(IUrl source, IUrl target)
         {
-            IUrl sourceUrl = mProject.ResourcesFolder.ToRelative(target.ToFolder());
+            IUrl resourcesFolder = mProject.ResourcesFolder.ToRelative(target.ToFolder());
 
             using (CssLinkManager linkSrc = CssLinkManager.Create(source))
             {
-                linkSrc.BaseUrl = sourceUrl;
+                linkSrc.BaseUrl = resourcesFolder;
                 linkSrc.Parse();
 
                 StringList imageList = new StringList(FileExtensions.Image, ';');
@@ -1466,21 +1461,21 @@ namespace TELTATRO.CatapultD2HImportKit
                 // Links are reduced to file names first, so each ToAbsoluteLinks call below only
                 // prefixes a folder.
                 linkSrc.ToFileNameOnlyLinks();
-                linkSrc.ToAbsoluteLinks(sourceUrl, unknownExtensions);
+                linkSrc.ToAbsoluteLinks(resourcesFolder, unknownExtensions);
 
-                linkSrc.BaseUrl = sourceUrl.AddFolder("Images");
+                linkSrc.BaseUrl = resourcesFolder.AddFolder("Images");
                 linkSrc.ToAbsoluteLinks(linkSrc.BaseUrl, imageList);
 
-                linkSrc.BaseUrl = sourceUrl.AddFolder("StyleSheets");
+                linkSrc.BaseUrl = resourcesFolder.AddFolder("StyleSheets");
                 linkSrc.ToAbsoluteLinks(linkSrc.BaseUrl, styleSheetList);
 
-                linkSrc.BaseUrl = sourceUrl.AddFolder("Multimedia");
+                linkSrc.BaseUrl = resourcesFolder.AddFolder("Multimedia");
                 linkSrc.ToAbsoluteLinks(linkSrc.BaseUrl, multimediaList);
 
-                linkSrc.BaseUrl = sourceUrl.AddFolder("Snippets");
+                linkSrc.BaseUrl = resourcesFolder.AddFolder("Snippets");
                 linkSrc.ToAbsoluteLinks(linkSrc.BaseUrl, snippetList);
 
-                linkSrc.BaseUrl = sourceUrl.AddFolder("Audio");
+                linkSrc.BaseUrl = resourcesFolder.AddFolder("Audio");
                 linkSrc.ToAbsoluteLinks(linkSrc.BaseUrl, audioList);
 
                 return linkSrc.TokenCollection.ToString();
@@ -1515,16 +1510,16 @@ namespace TELTATRO.CatapultD2HImportKit
                     if (!mGenericFilesMap.TryGetValue(cssUrl, out KeyValuePair<IUrl, IUrl> pair))
                     {
                         IUrl targetPath;
-                        CssTokenCollection convert = null;
+                        CssTokenCollection tokens = null;
 
                         targetPath = mProject.StylesheetFolder.AddFile(cssUrl.Name);
 
                         try
                         {
-                            convert = CssTokenCollection.Create(cssUrl, new NameTable());
-                            convert.Parse();
+                            tokens = CssTokenCollection.Create(cssUrl, new NameTable());
+                            tokens.Parse();
 
-                            using (CssLinkManager linkSrc = CssLinkManager.Create(convert))
+                            using (CssLinkManager linkSrc = CssLinkManager.Create(tokens))
                             {
                                 // Change base so linkSrc doesn't work relative from pluginApp
                                 linkSrc.BaseUrl = new Url(cssUrl.ToKnownFolder());
@@ -1541,7 +1536,7 @@ namespace TELTATRO.CatapultD2HImportKit
                                     }
                                 }
 
-                                HtmlKit.TopicConverter.RemoveiWriteStyles(ref convert);
+                                HtmlKit.TopicConverter.RemoveiWriteStyles(ref tokens);
 
                                 CssStylesheet sheet = new CssStylesheet();
 
@@ -1549,7 +1544,7 @@ namespace TELTATRO.CatapultD2HImportKit
 
                                 try 
                                 {
-                                    sheet.Load(convert);
+                                    sheet.Load(tokens);
 
                                     ConvertCSS(sheet);
                                 }
@@ -1577,10 +1572,10 @@ namespace TELTATRO.CatapultD2HImportKit
                         }
                         finally
                         {
-                            if (convert != null)
+                            if (tokens != null)
                             {
-                                convert.Dispose();
-                                convert = null;
+                                tokens.Dispose();
+                                tokens = null;
                             }
                         }
                     }
@@ -1612,14 +1607,14 @@ namespace TELTATRO.CatapultD2HImportKit
 
         static void AddRuleSet(CssStylesheet sheet, String name, String tagName, string className)
         {
-            CssSelectorItem select1 = CssReader.TryParseSelector(name);
+            CssSelectorItem selector = CssReader.TryParseSelector(name);
 
-            CssRulesetItem rule1 = sheet.FindRule(select1);
+            CssRulesetItem rule = sheet.FindRule(selector);
 
             // Nothing is added when the legacy selector is not present in the sheet.
-            if (rule1 != null)
+            if (rule != null)
             {
-                sheet.AddRule(tagName, className).Set(rule1);
+                sheet.AddRule(tagName, className).Set(rule);
             }
         }
 
@@ -1684,8 +1679,7 @@ namespace TELTATRO.CatapultD2HImportKit
                                 // Upon row completion, we need to set the body and save it
                                 if (topicTitle && !string.IsNullOrEmpty(head))
                                 {
-                                    XmlDocument document2 = XmlDocumentWrapper.CreateEmptyMadCapXhtmlTopic(true);
-                                    file.Document = document2;
+                                    file.Document = XmlDocumentWrapper.CreateEmptyMadCapXhtmlTopic(true);
 
                                     XmlElement topicBody = file.AcquireBody();
                                     topicBody.InnerXml = body;
@@ -1928,14 +1922,14 @@ namespace TELTATRO.CatapultD2HImportKit
 
                 ExecContext.LogStandard(S.Get(62, "Creating: ") + pair.Key + ".fltar");
 
-                IUrl toolSetPath = mProject.TargetFolder.AddFile(pair.Key + ".fltar");
+                IUrl targetFilePath = mProject.TargetFolder.AddFile(pair.Key + ".fltar");
 
-                XmlDocumentWrapper.SaveAsXhtml(file.Document, toolSetPath);
+                XmlDocumentWrapper.SaveAsXhtml(file.Document, targetFilePath);
                 // When several targets are WebHelp2, each one calls TrySetPrimaryTargetPath in
                 // turn, in dictionary order.
                 if(pair.Value == "WebHelp2")
                 {
-                    mProject.TrySetPrimaryTargetPath(toolSetPath.ToString());
+                    mProject.TrySetPrimaryTargetPath(targetFilePath.ToString());
                 }
                 ThrowOnAborted();
             }
@@ -2052,8 +2046,8 @@ namespace TELTATRO.CatapultD2HImportKit
             {
                 if (!nameMap.Keys.Contains(tempFile.TopicID))
                 {
-                    Url tempAsciiCast = new Url(tempFile.Name);
-                    nameMap.Add(tempFile.TopicID, tempAsciiCast.NameWithoutExtension);
+                    Url fileUrl = new Url(tempFile.Name);
+                    nameMap.Add(tempFile.TopicID, fileUrl.NameWithoutExtension);
                 }
             }
 
@@ -2074,14 +2068,14 @@ namespace TELTATRO.CatapultD2HImportKit
 
             ExecContext.LogStandard(S.Get(63, "Creating: ") + targetType + ".fltoc");
 
-            IUrl containerDataPath = mProject.TocFolder.AddFile(targetType + ".fltoc");
-            XmlDocumentWrapper.SaveAsXhtml(file.Document, containerDataPath);
+            IUrl tocPath = mProject.TocFolder.AddFile(targetType + ".fltoc");
+            XmlDocumentWrapper.SaveAsXhtml(file.Document, tocPath);
 
             // If we're making a NetHelp target let's set it as the default TOC
             if(targetType.EqualsIgnoreCase("NetHelp"))
             {
                 mProject.SetDefaultMasterTocUrl();
-                mProject.SetMasterTocUrl(containerDataPath.ToString());
+                mProject.SetMasterTocUrl(tocPath.ToString());
                 mProject.Save();
             }
             ThrowOnAborted();
@@ -2147,11 +2141,11 @@ namespace TELTATRO.CatapultD2HImportKit
                         }
                         else
                         {
-                            AccessTOCTopic expectedParent = targetTOC.Find(x => x.ID == currentTopic.Previous);
-                            AccessTOCTopic foundParent = currentTOCTopic.Subtopics.Find(x => x.Previous == currentTopic.Previous);
+                            AccessTOCTopic predecessor = targetTOC.Find(x => x.ID == currentTopic.Previous);
+                            AccessTOCTopic siblingWithSamePrevious = currentTOCTopic.Subtopics.Find(x => x.Previous == currentTopic.Previous);
 
-                            // Check if there is a proper parent, that the node hasn't been added to the parent's subset, or there isn't something with the same previous nodes (missing topic)
-                            if (expectedParent != null && foundParent == null)
+                            // Check if there is a predecessor still to place and no sibling already placed after it; otherwise the topic is missing
+                            if (predecessor != null && siblingWithSamePrevious == null)
                             {
                                 todoList.Enqueue(currentTopic);
                                 unmatched++;
@@ -2189,7 +2183,7 @@ namespace TELTATRO.CatapultD2HImportKit
         /// Writes Title and Link onto the given node and adds one child entry per subtopic. A topic
         /// that cannot be found leaves the node without attributes, so the caller removes it.
         /// </summary>
-        void BuildTOCFile(Dictionary<int, string> names, XmlNode file, AccessTOCTopic TOCTopic)
+        void BuildTOCFile(Dictionary<int, string> names, XmlNode entryNode, AccessTOCTopic TOCTopic)
         {
             AccessTopic topicEntry = mTopics.Find(x => x.ID == TOCTopic.TopicID);
             if(topicEntry == null)
@@ -2216,7 +2210,7 @@ namespace TELTATRO.CatapultD2HImportKit
                 // Descend deeper using the target list
                 foreach (AccessTOCTopic topic in TOCTopic.Subtopics)
                 {
-                    XmlNode node = file.AddChild("TocEntry");
+                    XmlNode node = entryNode.AddChild("TocEntry");
                     BuildTOCFile(names, node, topic);
 
                     if (node.Attributes.Count == 0)
@@ -2226,8 +2220,8 @@ namespace TELTATRO.CatapultD2HImportKit
                 }
             }
 
-            file.SetAttribute("Title", title);
-            file.SetAttribute("Link", url.ToRootFrom(mProject.BaseUrl).ToFileSystemPath());
+            entryNode.SetAttribute("Title", title);
+            entryNode.SetAttribute("Link", url.ToRootFrom(mProject.BaseUrl).ToFileSystemPath());
         }
 
         /// <summary>
@@ -2313,5 +2307,4 @@ namespace TELTATRO.CatapultD2HImportKit
             }
         }
     }
-    #endregion code
 }
