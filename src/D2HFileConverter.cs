@@ -455,10 +455,10 @@ namespace TELTATRO.CatapultD2HImportKit
 						// for links which map to actual glossary definitions, the d2hml attribute is a ref to the tag= and those are handled when
 						// all the glossary keyword links get converted for the glossary popup concepts
 						// this is not for href string links to html pages/topics;
-						HtmlAttribute node = eNode.AttributeCollection.Find(x => x.Key.EqualsIgnoreCase("href"));
-						if (node != null && node.Value.StartsWith("#_"))
+						HtmlAttribute hrefAttribute = eNode.AttributeCollection.Find(x => x.Key.EqualsIgnoreCase("href"));
+						if (hrefAttribute != null && hrefAttribute.Value.StartsWith("#_"))
 						{
-							string autoLink = node.Value.Remove(0, 2);
+							string autoLink = hrefAttribute.Value.Remove(0, 2);
 							// Autolinks are matched on their end "_d2h__<anchor>_<fileID>", so the
 							// same anchor name in another file, such as ID 12 for ID 1, is not picked up.
 							AccessLink link = mLinks.Find(x => { if (String.IsNullOrWhiteSpace(x.Autolink)) { return false; } return x.Autolink.EndsWith("_d2h__" + autoLink + "_" + file.ID.ToString()); });
@@ -467,15 +467,15 @@ namespace TELTATRO.CatapultD2HImportKit
 								AccessTopic topic = mTopics.Find(x => x.ID == link.Goto);
 								if (topic != null)
 								{
-									// node.Value still starts with "#_", so the anchor is appended
+									// hrefAttribute.Value still starts with "#_", so the anchor is appended
 									// unchanged to the topic URL.
-									string url = topic.Url + node.Value;
+									string url = topic.Url + hrefAttribute.Value;
 									if (!string.IsNullOrEmpty(url))
 									{
 										HtmlElementNode newNode = new HtmlElementNode();
 										newNode.TagName = "a";
 										newNode.SetAttributeValueNoCase("href", url);
-										((HtmlNode)eNode).ParentNode.ReplaceChild((HtmlNode)eNode, newNode);
+										eNode.ParentNode.ReplaceChild(eNode, newNode);
 										for (int j = 0; j < eNode.ChildNodeCollection.Count; j++)
 										{
 											newNode.AddChild(eNode.ChildNodeCollection[j]);
@@ -493,13 +493,13 @@ namespace TELTATRO.CatapultD2HImportKit
 						}
 						else
 						{
-							HtmlAttribute node = eNode.AttributeCollection.Find(x => x.Key.EqualsIgnoreCase("d2hml"));
+							HtmlAttribute d2hmlAttribute = eNode.AttributeCollection.Find(x => x.Key.EqualsIgnoreCase("d2hml"));
 							// A d2hml attribute replaces the plain text key with "text|attribute",
 							// which is the form that link records are compared against.
 							string link = ConvertLink(eNode.InnerText);
-							if (node != null)
+							if (d2hmlAttribute != null)
 							{
-								link = ConvertLink(eNode.InnerText + "|" + node.Value);
+								link = ConvertLink(eNode.InnerText + "|" + d2hmlAttribute.Value);
 							}
 							if (!string.IsNullOrEmpty(link))
 							{
@@ -522,16 +522,16 @@ namespace TELTATRO.CatapultD2HImportKit
 					}
 					else if (eNode.TagName.EqualsIgnoreCase("area"))
 					{
-						HtmlAttribute node = eNode.AttributeCollection.Find(x => x.Key.EqualsIgnoreCase("d2hml"));
-						if (node != null)
+						HtmlAttribute d2hmlAttribute = eNode.AttributeCollection.Find(x => x.Key.EqualsIgnoreCase("d2hml"));
+						if (d2hmlAttribute != null)
 						{
 							// Area elements have no link text, so the key starts with an empty
 							// text part before the '|'.
-							string link = ConvertLink("|" + node.Value);
+							string link = ConvertLink("|" + d2hmlAttribute.Value);
 							if (!string.IsNullOrEmpty(link))
 							{
 								eNode.SetAttributeValueNoCase("href", link);
-								eNode.RemoveAttributeNoCase(node.Key);
+								eNode.RemoveAttributeNoCase(d2hmlAttribute.Key);
 							}
 						}
 					}
@@ -1140,16 +1140,16 @@ namespace TELTATRO.CatapultD2HImportKit
 				int index = key.IndexOf("|");
 				key = key.Remove(0, index + 1);
 			}
-			string[] compErrorlvlPlatform = key.Split(';');
-			string platform = "";
+			string[] keyItems = key.Split(';');
+			string attributes = "";
 			string target = "";
-			foreach (string item in compErrorlvlPlatform)
+			foreach (string item in keyItems)
 			{
 				if (!item.StartsWithIgnoreCase("platform="))
 				{
 					if (item.StartsWithIgnoreCase("attribute="))
 					{
-						platform = item.Replace("attribute=", "");
+						attributes = item.Replace("attribute=", "");
 					}
 					else if (item.StartsWithIgnoreCase("target="))
 					{
@@ -1174,10 +1174,10 @@ namespace TELTATRO.CatapultD2HImportKit
 			{
 				// Keeps only letters, digits and whitespace before comparing with target names.
 				// Several targets are joined with '+'.
-				string v1 = new string(val.Where(c => char.IsWhiteSpace(c) || char.IsLetterOrDigit(c)).ToArray());
+				string cleanName = new string(val.Where(c => char.IsWhiteSpace(c) || char.IsLetterOrDigit(c)).ToArray());
 				foreach (KeyValuePair<string, string> pair in targetDictionary)
 				{
-					if (v1.EqualsIgnoreCase(pair.Key))
+					if (cleanName.EqualsIgnoreCase(pair.Key))
 					{
 						// When no target name matches, the first "Conditions" match is taken and
 						// the loop stops. An unknown value adds nothing.
@@ -1186,9 +1186,9 @@ namespace TELTATRO.CatapultD2HImportKit
 					else
 					{
 						string val1 = null;
-						if (conditionDictionary.TryGetValue(v1, out val1))
+						if (conditionDictionary.TryGetValue(cleanName, out val1))
 						{
-							target += "Conditions." + v1 + ",";
+							target += "Conditions." + cleanName + ",";
 							break;
 						}
 					}
@@ -1196,11 +1196,11 @@ namespace TELTATRO.CatapultD2HImportKit
 			}
 
 			// parse single attributes
-			platform = platform.Replace('+', ',');
-			platform = platform.TrimEnd(';');
-			string[] val1Split = platform.Split(delimiterChars);
-			platform = "";
-			foreach (string val in val1Split)
+			attributes = attributes.Replace('+', ',');
+			attributes = attributes.TrimEnd(';');
+			string[] attributeItems = attributes.Split(delimiterChars);
+			attributes = "";
+			foreach (string val in attributeItems)
 			{
 				// Each item has the form "Group:Value". An item without ':' makes attrVals[1]
 				// throw once its group exists. The mapped value is emitted, for example
@@ -1213,7 +1213,7 @@ namespace TELTATRO.CatapultD2HImportKit
 					{
 						if (attrVals[1].EqualsIgnoreCase(pair.Key))
 						{
-							platform += attrVals[0] + "." + pair.Value + ",";
+							attributes += attrVals[0] + "." + pair.Value + ",";
 							break;
 						}
 					}
@@ -1221,7 +1221,7 @@ namespace TELTATRO.CatapultD2HImportKit
 			}
 
 			// return all attributes
-			key = (target + platform).Replace(';', ',');
+			key = (target + attributes).Replace(';', ',');
 			// The result is a comma list, for example "Targets.Web,Platform.Win". It is empty when
 			// nothing matched.
 			key = key.TrimEnd(',');
@@ -1275,8 +1275,7 @@ namespace TELTATRO.CatapultD2HImportKit
 		/// <param name="conditionList">conditions list</param>
 		private void ConvertConditionalTopic(HtmlElementNode htmlNode, HtmlElementNode e, List<string> conditionList)
 		{
-			string value = string.Join(",", conditionList.ToArray());
-			htmlNode.SetAttributeValueNoCase("MadCap:conditions", value);
+			htmlNode.SetAttributeValueNoCase("MadCap:conditions", string.Join(",", conditionList.ToArray()));
 			e.ParentNode.RemoveChild(e);
 		}
 		#endregion
@@ -1323,36 +1322,36 @@ namespace TELTATRO.CatapultD2HImportKit
 				foreach (string str in splitStrings)
 				{
 					string[] split = str.Split(new string[] { "\",\"" }, StringSplitOptions.RemoveEmptyEntries);
-					string[] caption = split[0].Split(new string[] { "\":\"" }, StringSplitOptions.RemoveEmptyEntries);
-					string[] imageContent = null;
+					string[] firstField = split[0].Split(new string[] { "\":\"" }, StringSplitOptions.RemoveEmptyEntries);
+					string[] secondField = null;
 					if (split.Length > 1)
 					{
-						imageContent = split[1].Split(new string[] { "\":\"" }, StringSplitOptions.RemoveEmptyEntries);
+						secondField = split[1].Split(new string[] { "\":\"" }, StringSplitOptions.RemoveEmptyEntries);
 					}
 					string[] titleString = null;
 					string[] imageString = null;
-					if (caption != null)
+					if (firstField != null)
 					{
 						// Either field can hold the caption ("comment") or the image path
 						// ("image"). Each is detected by its key name.
-						if (caption[0].Contains("comment"))
+						if (firstField[0].Contains("comment"))
 						{
-							titleString = caption;
+							titleString = firstField;
 						}
-						else if (caption[0].Contains("image"))
+						else if (firstField[0].Contains("image"))
 						{
-							imageString = caption;
+							imageString = firstField;
 						}
 					}
-					if (imageContent != null)
+					if (secondField != null)
 					{
-						if (imageContent[0].Contains("comment"))
+						if (secondField[0].Contains("comment"))
 						{
-							titleString = imageContent;
+							titleString = secondField;
 						}
-						else if (imageContent[0].Contains("image"))
+						else if (secondField[0].Contains("image"))
 						{
-							imageString = imageContent;
+							imageString = secondField;
 						}
 					}
 
@@ -1460,54 +1459,54 @@ namespace TELTATRO.CatapultD2HImportKit
 		/// This method moves the section content up to c1sectionend into a toggler target div.
 		/// </summary>
 		/// <param name="topicDocument"></param>
-		/// <param name="i"></param>
+		/// <param name="startIndex"></param>
 		/// <param name="e"></param>
-		private void ConvertTogglerText(HtmlDocument topicDocument, int i, HtmlElementNode e)
+		private void ConvertTogglerText(HtmlDocument topicDocument, int startIndex, HtmlElementNode e)
 		{
 			HtmlElementNode newNode = new HtmlElementNode();
 			newNode.TagName = "div";
 			newNode.SetAttributeValueNoCase("MadCap:targetName", e.InnerText);
 			newNode.SetAttributeValueNoCase("class", "togglertext");
 			List<HtmlNode> ancestorList = new List<HtmlNode>();
-			HtmlElementNode temp = null;
+			HtmlElementNode current = null;
 			int size = topicDocument.Elements.Count;
-			bool ignored = false;
+			bool sectionEndFound = false;
 			// Scans forward from the section start. Elements nested inside an element already
 			// copied are skipped, because the standalone clone already carries them.
-			for (int j = i; j < size; j++)
+			for (int j = startIndex; j < size; j++)
 			{
-				temp = topicDocument.Elements[j];
+				current = topicDocument.Elements[j];
 				if (ancestorList.Count == 0)
 				{
-					ancestorList.Add(temp);
+					ancestorList.Add(current);
 				}
 
 				// Stops at an element already converted in this pass. Such an element marks
 				// content before the section end that belongs to another conversion.
-				if (temp.TagName.StartsWithIgnoreCase("MadCap:"))
+				if (current.TagName.StartsWithIgnoreCase("MadCap:"))
 				{
 					break;
 				}
-				else if (temp.TagName.EqualsIgnoreCase("c1sectionend"))
+				else if (current.TagName.EqualsIgnoreCase("c1sectionend"))
 				{
 					HtmlElementNode pNode = new HtmlElementNode();
 					pNode.TagName = "p";
-					HtmlElementNode.MoveStandaloneChildren(temp, pNode);
+					HtmlElementNode.MoveStandaloneChildren(current, pNode);
 					newNode.AddStandaloneChild(pNode);
 					// The target div takes the place of c1sectionend, which keeps the section
 					// content at that point.
-					ReplaceNode(temp, newNode);
-					ignored = true;
+					ReplaceNode(current, newNode);
+					sectionEndFound = true;
 					break;
 				}
 				else
 				{
-					if (ancestorList.Count > 0 && !IsAncestor(temp, ancestorList[ancestorList.Count - 1]))
+					if (ancestorList.Count > 0 && !IsAncestor(current, ancestorList[ancestorList.Count - 1]))
 					{
-						HtmlElementNode target = temp.CloneNode(HtmlCloneMethod.StandaloneNode) as HtmlElementNode;
+						HtmlElementNode target = current.CloneNode(HtmlCloneMethod.StandaloneNode) as HtmlElementNode;
 						if (target != null)
 						{
-							ancestorList.Add(temp);
+							ancestorList.Add(current);
 							newNode.AddStandaloneChild(target);
 						}
 					}
@@ -1515,7 +1514,7 @@ namespace TELTATRO.CatapultD2HImportKit
 			}
 
 			// remove the original nodes once the section end has been found
-			if (ignored)
+			if (sectionEndFound)
 			{
 				foreach (HtmlElementNode elem in ancestorList)
 				{
@@ -1525,28 +1524,28 @@ namespace TELTATRO.CatapultD2HImportKit
 		}
 
 		/// <summary>
-		/// This method determines if the nextNode is an ancestor of the htmlNode.
+		/// This method determines if ancestor is an ancestor of node.
 		/// </summary>
-		/// <param name="nextNode"></param>
-		/// <param name="htmlNode"></param>
+		/// <param name="node"></param>
+		/// <param name="ancestor"></param>
 		/// <returns></returns>
-		private bool IsAncestor(HtmlElementNode nextNode, HtmlNode htmlNode)
+		private bool IsAncestor(HtmlElementNode node, HtmlNode ancestor)
 		{
-			if (nextNode == null || nextNode.ParentNode == null)
+			if (node == null || node.ParentNode == null)
 			{
 				return false;
 			}
-			if (nextNode.ParentNode == htmlNode)
+			if (node.ParentNode == ancestor)
 			{
 				return true;
 			}
-			else if (nextNode.ParentNode.TagName.EqualsIgnoreCase("body"))
+			else if (node.ParentNode.TagName.EqualsIgnoreCase("body"))
 			{
 				return false;
 			}
 			else
 			{
-				return IsAncestor(nextNode.ParentNode, htmlNode);
+				return IsAncestor(node.ParentNode, ancestor);
 			}
 		}
 		#endregion
@@ -1609,9 +1608,9 @@ namespace TELTATRO.CatapultD2HImportKit
 			ReplaceNode(e, newNode);
 			if (tagName == "c1hlinktag")
 			{
-				HtmlTextNode br = new HtmlTextNode();
-				br.InnerText = e.InnerText;
-				newNode.ParentNode.InsertChild(newNode.ParentNode.GetChildPosition(newNode) + 1, br);
+				HtmlTextNode textNode = new HtmlTextNode();
+				textNode.InnerText = e.InnerText;
+				newNode.ParentNode.InsertChild(newNode.ParentNode.GetChildPosition(newNode) + 1, textNode);
 			}
 		}
 
@@ -1762,8 +1761,7 @@ namespace TELTATRO.CatapultD2HImportKit
 										// arial narrow" becomes "font-family: 'arial narrow'".
 										// Declarations containing more than one ':' are left as
 										// they are.
-										string value = fontValue[0] + ": '" + fontValue[1].Trim() + "'";
-										splitStyle[k] = value;
+										splitStyle[k] = fontValue[0] + ": '" + fontValue[1].Trim() + "'";
 									}
 								}
 							}
@@ -1788,9 +1786,9 @@ namespace TELTATRO.CatapultD2HImportKit
 			Dictionary<string, HtmlNode> startMarkerDictionary = new Dictionary<string, HtmlNode>();
 			Dictionary<string, HtmlNode> endMarkerDictionary = new Dictionary<string, HtmlNode>();
 			Dictionary<string, List<HtmlElementNode>> resultConversationsList = new Dictionary<string, List<HtmlElementNode>>();
-			HtmlElementNode previousTempNode = null;
+			HtmlElementNode previousAnnotation = null;
 			// Walks Nodes from last to first, so when several start or end markers share an ID,
-			// the one kept in each dictionary is the one nearest the top of the document. Comment
+			// the one kept in each dictionary is the one nearest the end of the document. Comment
 			// nodes are removed while walking, which leaves the earlier indices untouched.
 			for (int i = topicDocument.Nodes.Count - 1; i >= 0; i--)
 			{
@@ -1806,12 +1804,11 @@ namespace TELTATRO.CatapultD2HImportKit
 					}
 					if (match.Success)
 					{
-						string comment = match.Groups[0].ToString();
 						string commentID = match.Groups[1].ToString();
 						string author = match.Groups[2].ToString();
 						string date = match.Groups[3].ToString();
-						HtmlElementNode tempNode = new HtmlElementNode();
-						tempNode.TagName = "MadCap:annotation";
+						HtmlElementNode annotationNode = new HtmlElementNode();
+						annotationNode.TagName = "MadCap:annotation";
 
 						// Expects a value of the form "MM-DD-YYYY:HH.mm.ss", for example
 						// "03-14-2020:09.05.30", which gives year 2020, month 3, day 14, 9:05:30.
@@ -1820,28 +1817,28 @@ namespace TELTATRO.CatapultD2HImportKit
 						string[] split = date.Split(':');
 						string[] datesplit = split[0].Split('-');
 						string[] timesplit = split[1].Split('.');
-						DateTime dat = DateTime.Now;
+						DateTime createDate = DateTime.Now;
 						if (datesplit.Length == 3 && timesplit.Length == 3)
 						{
-							dat = new DateTime(Convert.ToInt32(datesplit[2]), Convert.ToInt32(datesplit[0]), Convert.ToInt32(datesplit[1]), Convert.ToInt32(timesplit[0]), Convert.ToInt32(timesplit[1]), Convert.ToInt32(timesplit[2]));
+							createDate = new DateTime(Convert.ToInt32(datesplit[2]), Convert.ToInt32(datesplit[0]), Convert.ToInt32(datesplit[1]), Convert.ToInt32(timesplit[0]), Convert.ToInt32(timesplit[1]), Convert.ToInt32(timesplit[2]));
 						}
 
-						Match dateMatch = Regex.Match(node.NodeText, ".*\\r\\n\\s*(.*)\\r\\s*-->");
-						if (dateMatch.Success)
+						Match textMatch = Regex.Match(node.NodeText, ".*\\r\\n\\s*(.*)\\r\\s*-->");
+						if (textMatch.Success)
 						{
-							tempNode.SetAttributeValueNoCase("MadCap:createDate", dat.ToString("o"));
+							annotationNode.SetAttributeValueNoCase("MadCap:createDate", createDate.ToString("o"));
 							if (!String.IsNullOrEmpty(author))
 							{
-								tempNode.SetAttributeValueNoCase("MadCap:creator", author);
+								annotationNode.SetAttributeValueNoCase("MadCap:creator", author);
 								// The first two characters, or the whole name when it is shorter.
-								tempNode.SetAttributeValueNoCase("MadCap:initials", author.Substring(0, Math.Min(2, author.Length)).ToUpper());
+								annotationNode.SetAttributeValueNoCase("MadCap:initials", author.Substring(0, Math.Min(2, author.Length)).ToUpper());
 							}
 
-							tempNode.SetAttributeValueNoCase("MadCap:comment", dateMatch.Groups[1].ToString());
+							annotationNode.SetAttributeValueNoCase("MadCap:comment", textMatch.Groups[1].ToString());
 							if (!resultConversationsList.Keys.Contains(commentID))
 							{
 								List<HtmlElementNode> newList = new List<HtmlElementNode>();
-								newList.Add(tempNode);
+								newList.Add(annotationNode);
 								resultConversationsList.Add(commentID, newList);
 							}
 							else
@@ -1849,7 +1846,7 @@ namespace TELTATRO.CatapultD2HImportKit
 								List<HtmlElementNode> temp;
 								if (resultConversationsList.TryGetValue(commentID, out temp))
 								{
-									temp.Add(tempNode);
+									temp.Add(annotationNode);
 								}
 							}
 							// The comment node is removed only when its body line also matches.
@@ -1878,54 +1875,54 @@ namespace TELTATRO.CatapultD2HImportKit
 			foreach (KeyValuePair<string, HtmlNode> pair in startMarkerDictionary)
 			{
 				string key = pair.Key;
-				HtmlNode startTempNode = pair.Value;
+				HtmlNode startMarkerNode = pair.Value;
 
-				HtmlNode endTempNode = null;
+				HtmlNode endMarkerNode = null;
 				// Positions are read before any annotation is inserted, so inserting at
-				// startMarker puts the annotation just before the start marker. The marker itself
+				// startPosition puts the annotation just before the start marker. The marker itself
 				// moves one place to the right.
-				int startMarker = startTempNode.ParentNode.GetChildPosition(startTempNode);
-				List<HtmlElementNode> element;
-				if (startTempNode != null && resultConversationsList.TryGetValue(key, out element))
+				int startPosition = startMarkerNode.ParentNode.GetChildPosition(startMarkerNode);
+				List<HtmlElementNode> annotations;
+				if (startMarkerNode != null && resultConversationsList.TryGetValue(key, out annotations))
 				{
 					// Comments were collected bottom-up, so reversing restores document order.
 					// Each later annotation is then nested inside the previous one, forming a
 					// reply chain.
-					element.Reverse();
-					foreach (HtmlElementNode annotationElement in element)
+					annotations.Reverse();
+					foreach (HtmlElementNode annotationElement in annotations)
 					{
-						if (previousTempNode == null)
+						if (previousAnnotation == null)
 						{
-							startTempNode.ParentNode.InsertChild(startMarker, annotationElement);
+							startMarkerNode.ParentNode.InsertChild(startPosition, annotationElement);
 						}
 						else
 						{
-							previousTempNode.AddChild(annotationElement);
+							previousAnnotation.AddChild(annotationElement);
 						}
-						previousTempNode = annotationElement;
+						previousAnnotation = annotationElement;
 					}
-					if (endMarkerDictionary.TryGetValue(key, out endTempNode))
+					if (endMarkerDictionary.TryGetValue(key, out endMarkerNode))
 					{
-						int endMarker = endTempNode.ParentNode.GetChildPosition(endTempNode);
+						int endPosition = endMarkerNode.ParentNode.GetChildPosition(endMarkerNode);
 						// Moves the siblings that lie between the two markers into the innermost
 						// annotation. This assumes both markers share a parent. Removing a child
-						// shifts the later children left, so i and endMarker step back with it.
-						for (int i = startMarker + 1; i < endMarker; i++)
+						// shifts the later children left, so i and endPosition step back with it.
+						for (int i = startPosition + 1; i < endPosition; i++)
 						{
-							if (endTempNode.ParentNode.ChildNodeCollection[i] is HtmlTextNode ||
-								endTempNode.ParentNode.ChildNodeCollection[i] is HtmlElementNode)
+							if (endMarkerNode.ParentNode.ChildNodeCollection[i] is HtmlTextNode ||
+								endMarkerNode.ParentNode.ChildNodeCollection[i] is HtmlElementNode)
 							{
-								previousTempNode.AddChild(endTempNode.ParentNode.ChildNodeCollection[i]);
-								endTempNode.ParentNode.RemoveChild(endTempNode.ParentNode.ChildNodeCollection[i]);
-								i--; endMarker--;
+								previousAnnotation.AddChild(endMarkerNode.ParentNode.ChildNodeCollection[i]);
+								endMarkerNode.ParentNode.RemoveChild(endMarkerNode.ParentNode.ChildNodeCollection[i]);
+								i--; endPosition--;
 							}
 						}
-						endTempNode.ParentNode.RemoveChild(endTempNode);
+						endMarkerNode.ParentNode.RemoveChild(endMarkerNode);
 					}
-					startTempNode.ParentNode.RemoveChild(startTempNode);
+					startMarkerNode.ParentNode.RemoveChild(startMarkerNode);
 					// Resetting here keeps the next comment ID from nesting under the last
 					// annotation of this one.
-					previousTempNode = null;
+					previousAnnotation = null;
 				}
 			}
 		}
@@ -1969,7 +1966,7 @@ namespace TELTATRO.CatapultD2HImportKit
 			bool containsH1 = false;
 			bool divTag = false;
 			CatapultTopicFile splitTopicFile = null;
-			XmlDocument splitTopicBody = null;
+			XmlDocument splitTopicDocument = null;
 			XmlNode childBody = null;
 			string name = null;
 			// A new topic starts at each heading (h1 to h5), or at a div that contains one. The
@@ -1980,8 +1977,8 @@ namespace TELTATRO.CatapultD2HImportKit
 				if (isFirstNewNode)
 				{
 					splitTopicFile = new CatapultTopicFile(mProject);
-					splitTopicBody = XmlDocumentWrapper.CreateEmptyMadCapXhtmlTopic(true);
-					splitTopicFile.Document = splitTopicBody;
+					splitTopicDocument = XmlDocumentWrapper.CreateEmptyMadCapXhtmlTopic(true);
+					splitTopicFile.Document = splitTopicDocument;
 
 					childBody = splitTopicFile.AcquireBody();
 
@@ -1995,7 +1992,7 @@ namespace TELTATRO.CatapultD2HImportKit
 					{
 						divTag = false;
 						name = CheckVariable(nextNode);
-						AppendNewNode(splitTopicBody, childBody, nextNode);
+						AppendNewNode(splitTopicDocument, childBody, nextNode);
 					}
 					else if (nextNode.Name.EqualsIgnoreCase("ul") || nextNode.Name.EqualsIgnoreCase("ol"))
 					{
@@ -2014,7 +2011,7 @@ namespace TELTATRO.CatapultD2HImportKit
 											childNode1.Name.EqualsIgnoreCase("h5"))
 										{
 											name = CheckVariable(childNode1);
-											AppendNewNode(splitTopicBody, childNode2, childNode1);
+											AppendNewNode(splitTopicDocument, childNode2, childNode1);
 										}
 										else
 										{
@@ -2022,7 +2019,7 @@ namespace TELTATRO.CatapultD2HImportKit
 											// The next heading is then appended to the current
 											// topic instead of starting a new one.
 											isData = true;
-											AppendNewNode(splitTopicBody, childNode2, childNode1);
+											AppendNewNode(splitTopicDocument, childNode2, childNode1);
 										}
 										isFirstChild = false;
 									}
@@ -2048,8 +2045,8 @@ namespace TELTATRO.CatapultD2HImportKit
 											}
 											SaveNewTopicFile(file, newFileList, splitTopicFile, name);
 											splitTopicFile = new CatapultTopicFile(mProject);
-											splitTopicBody = XmlDocumentWrapper.CreateEmptyMadCapXhtmlTopic(true);
-											splitTopicFile.Document = splitTopicBody;
+											splitTopicDocument = XmlDocumentWrapper.CreateEmptyMadCapXhtmlTopic(true);
+											splitTopicFile.Document = splitTopicDocument;
 
 											childBody = splitTopicFile.AcquireBody();
 
@@ -2057,7 +2054,7 @@ namespace TELTATRO.CatapultD2HImportKit
 											childNode2 = childNode.AddChild("li");
 										}
 										name = CheckVariable(childNode1);
-										AppendNewNode(splitTopicBody, childNode2, childNode1);
+										AppendNewNode(splitTopicDocument, childNode2, childNode1);
 									}
 								}
 							}
@@ -2066,7 +2063,7 @@ namespace TELTATRO.CatapultD2HImportKit
 					else
 					{
 						isData = true;
-						AppendNewNode(splitTopicBody, childBody, nextNode);
+						AppendNewNode(splitTopicDocument, childBody, nextNode);
 					}
 					isFirstNewNode = false;
 				}
@@ -2091,13 +2088,13 @@ namespace TELTATRO.CatapultD2HImportKit
 							SaveNewTopicFile(file, newFileList, splitTopicFile, name);
 
 							splitTopicFile = new CatapultTopicFile(mProject);
-							splitTopicBody = XmlDocumentWrapper.CreateEmptyMadCapXhtmlTopic(true);
-							splitTopicFile.Document = splitTopicBody;
+							splitTopicDocument = XmlDocumentWrapper.CreateEmptyMadCapXhtmlTopic(true);
+							splitTopicFile.Document = splitTopicDocument;
 
 							childBody = splitTopicFile.AcquireBody();
 						}
 						name = CheckVariable(nextNode);
-						AppendNewNode(splitTopicBody, childBody, nextNode);
+						AppendNewNode(splitTopicDocument, childBody, nextNode);
 						if (containsH1)
 						{
 							isData = false;
@@ -2139,8 +2136,8 @@ namespace TELTATRO.CatapultD2HImportKit
 													}
 													SaveNewTopicFile(file, newFileList, splitTopicFile, name);
 													splitTopicFile = new CatapultTopicFile(mProject);
-													splitTopicBody = XmlDocumentWrapper.CreateEmptyMadCapXhtmlTopic(true);
-													splitTopicFile.Document = splitTopicBody;
+													splitTopicDocument = XmlDocumentWrapper.CreateEmptyMadCapXhtmlTopic(true);
+													splitTopicFile.Document = splitTopicDocument;
 
 													childBody = splitTopicFile.AcquireBody();
 
@@ -2148,7 +2145,7 @@ namespace TELTATRO.CatapultD2HImportKit
 													childNode3 = childNode.AddChild("li");
 												}
 												name = CheckVariable(childNode2);
-												AppendNewNode(splitTopicBody, childNode3, childNode2);
+												AppendNewNode(splitTopicDocument, childNode3, childNode2);
 												if (containsH1)
 												{
 													isData = false;
@@ -2158,11 +2155,11 @@ namespace TELTATRO.CatapultD2HImportKit
 											else if (childNode2.Name.EqualsIgnoreCase("ul") || childNode2.Name.EqualsIgnoreCase("ol"))
 											{
 												childNode3.ParentNode.RemoveChild(childNode3);
-												AppendNewNode(splitTopicBody, childNode, childNode2);
+												AppendNewNode(splitTopicDocument, childNode, childNode2);
 											}
 											else
 											{
-												AppendNewNode(splitTopicBody, childNode3, childNode2);
+												AppendNewNode(splitTopicDocument, childNode3, childNode2);
 											}
 										}
 									}
@@ -2172,7 +2169,7 @@ namespace TELTATRO.CatapultD2HImportKit
 					}
 					else
 					{
-						AppendNewNode(splitTopicBody, childBody, nextNode);
+						AppendNewNode(splitTopicDocument, childBody, nextNode);
 					}
 					// The last topic is saved only when it has a name, so trailing content without
 					// a heading is dropped.
@@ -2272,11 +2269,11 @@ namespace TELTATRO.CatapultD2HImportKit
 		private void SaveNewTopicFile(AccessFile file, List<AccessFile> list, CatapultTopicFile topicFile, string name)
 		{
 			char[] charsToTrim = { '\n', ' '};
-			string n = name.Trim().TrimStart(charsToTrim).TrimEnd(charsToTrim);
+			string title = name.Trim().TrimStart(charsToTrim).TrimEnd(charsToTrim);
 			// Only letters, digits and whitespace are kept, and runs of other characters become
 			// single spaces, for example "Setup: Step 1" becomes "Setup Step 1". A name that is
 			// empty after this still yields ".htm" before the unique-name step.
-			string basename = new string(n.Where(c => char.IsWhiteSpace(c) || char.IsLetterOrDigit(c)).ToArray());
+			string basename = new string(title.Where(c => char.IsWhiteSpace(c) || char.IsLetterOrDigit(c)).ToArray());
 			basename = Regex.Replace(basename, @"[^0-9a-zA-Z]+", " ");
 			AccessFile newAccessFile = new AccessFile();
 			newAccessFile.Dirty = file.Dirty;
@@ -2291,7 +2288,7 @@ namespace TELTATRO.CatapultD2HImportKit
 			newAccessFile.SingleTopic = true;
 			newAccessFile.Split = file.Split;
 			newAccessFile.Style = file.Style;
-			newAccessFile.Title = n;
+			newAccessFile.Title = title;
 			newAccessFile.TopicID = file.TopicID;
 			newAccessFile.Type = file.Type;
 			newAccessFile.Valid = file.Valid;
