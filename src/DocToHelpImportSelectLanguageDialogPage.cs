@@ -22,7 +22,6 @@ namespace TELTATRO.CatapultD2HImportKit
         #region Visual Designer Code
 
         private IContainer components;
-        #warning ControlGen_Error parsing...
         private Label mLanguageLabel;
         private CheckBox mHide;
         private DataGridView sync_attribute_Language;
@@ -203,7 +202,6 @@ namespace TELTATRO.CatapultD2HImportKit
             }
             base.Dispose(disposing);
         }
-        #warning ControlGen_Error parsing...
         /// <summary>
         /// Required method for Designer support - do not modify
         /// the contents of this method with the code editor.

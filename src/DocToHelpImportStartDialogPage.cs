@@ -28,7 +28,6 @@ namespace TELTATRO.CatapultD2HImportKit
         /// </summary>
         private string mSelectedProjectFile;
         private IContainer components;
-        #warning ControlGen_Error parsing...
         private GroupBox mGroupBox;
         private Button mFileBrowser;
         private TextBox sync_attribute_Source;
@@ -224,7 +223,6 @@ namespace TELTATRO.CatapultD2HImportKit
             }
             base.Dispose(disposing);
         }
-        #warning ControlGen_Error parsing...
         /// <summary>
         /// Required method for Designer support - do not modify
         /// the contents of this method with the code editor.
