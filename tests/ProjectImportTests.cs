@@ -11,7 +11,7 @@ namespace D2HImport.Tests
 	{
 		const string Topic = "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<html xmlns=\"http://www.w3.org/1999/xhtml\">\n<head><title>{0}</title></head>\n<body>\n<h1>{0}</h1>\n<p>Text of {0}.</p>\n</body>\n</html>\n";
 
-		/// <summary>Targets, conditions, variables, aliases and a nested TOC, as the issue describes.</summary>
+		/// <summary>Targets, conditions, variables, aliases and a nested TOC.</summary>
 		static ProjectBuilder SampleProject()
 		{
 			ProjectBuilder project = new ProjectBuilder();

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace D2HImport.Tests
 {
-	/// <summary>The stylesheet steps of an import (issue 5), run through D2HImporter.ImportAsync.</summary>
+	/// <summary>The stylesheet steps of an import, run through D2HImporter.ImportAsync.</summary>
 	public class StylesheetImportTests
 	{
 		const string Legacy = "@import url(\"extra.css\");\r\n/* legacy classes */\r\nbody { font-family: Arial; background: url(paper.png); }\r\n"
