@@ -109,20 +109,39 @@ namespace D2HImport.Tests
 			return (T)parent.Controls.Find(name, true).Single();
 		}
 
-		/// <summary>Runs the action once, when the import's progress dialog has opened (before its task starts).</summary>
+		/// <summary>Runs the action once, when the import's progress dialog has opened (during the import's first step at the latest).</summary>
 		public void OnProgress(Action<DocToHelpImportProgressDialog> action)
 		{
-			EventHandler idle = null;
-			idle = (sender, e) =>
+			mWatch = new ProgressWatch(action);
+			Application.AddMessageFilter(mWatch);
+		}
+
+		ProgressWatch mWatch;
+
+		/// <summary>
+		/// Sees each message before the window's loop runs it. The import's log lines and progress steps reach
+		/// the dialog as such messages, so the dialog is found before the first step has ended.
+		/// </summary>
+		sealed class ProgressWatch : IMessageFilter
+		{
+			Action<DocToHelpImportProgressDialog> mAction;
+
+			public ProgressWatch(Action<DocToHelpImportProgressDialog> action)
+			{
+				mAction = action;
+			}
+
+			public bool PreFilterMessage(ref Message m)
 			{
 				DocToHelpImportProgressDialog progress = Application.OpenForms.OfType<DocToHelpImportProgressDialog>().FirstOrDefault();
-				if (progress != null)
+				if (mAction != null && progress != null)
 				{
-					Application.Idle -= idle;
+					Action<DocToHelpImportProgressDialog> action = mAction;
+					mAction = null;
 					action(progress);
 				}
-			};
-			Application.Idle += idle;
+				return false;
+			}
 		}
 
 		/// <summary>The progress dialog's output log.</summary>
@@ -147,6 +166,8 @@ namespace D2HImport.Tests
 		{
 			UserAssistent.Responder = null;
 			Dialog.CommonDialogHandler = null;
+			if (mWatch != null)
+				Application.RemoveMessageFilter(mWatch);
 			if (Wizard != null)
 				Wizard.Dispose();
 			Editor.Dispose();
